@@ -1,0 +1,10 @@
+namespace WELRIVIA.DependencyServices
+{
+    public interface ISettingsService
+    {
+        /// <summary>
+        /// Implemented per platform to open the device settings.
+        /// </summary>
+        void OpenSettings();
+    }
+}

@@ -1,0 +1,139 @@
+using WELRIVIA.PopUps;
+using WELRIVIA.Resources;
+using Newtonsoft.Json;
+using Rg.Plugins.Popup.Services;
+using System;
+using System.Net.Http;
+using System.Threading.Tasks;
+
+namespace WELRIVIA.Helper
+{
+    public class ApiHelper
+    {
+        private readonly HttpClient client;
+        private const string apiBaseUrl = "https://storage-portal.example/api/appv1";
+
+        public ApiHelper()
+        {
+            client = new HttpClient();
+        }
+
+        /// <summary>
+        /// Returns null on HTTP failure, unreadable JSON or Success false; only the first two show
+        /// a popup.
+        /// </summary>
+        public async Task<StorageData> GetVPN(string QRCodeResult)
+        {
+            // Only '%' is escaped, so a code containing '%' reaches the server literally; other
+            // characters pass through unchanged.
+            var response = await client.GetAsync($"{apiBaseUrl}?{"getVPN"}={QRCodeResult.Replace("%", "%25")}");
+            if (!response.IsSuccessStatusCode)
+            {
+                await PopupNavigation.Instance.PushAsync(new ErrorPopUp(Localization.Error_ServerNotAvailable), true);
+                return null;
+            }
+
+            StorageData _data = null;
+            try
+            {
+                _data = JsonConvert.DeserializeObject<StorageData>(await response.Content.ReadAsStringAsync());
+            }
+            catch
+            {
+                await PopupNavigation.Instance.PushAsync(new ErrorPopUp(Localization.Error_Unknown), true);
+                return null;
+            }
+
+            if (_data == null || !_data.Success) return null;
+            return _data;
+        }
+
+        /// <summary>
+        /// On success the caller's object is updated in place and returned, keeping its email and
+        /// password; null means failure, already reported by popup.
+        /// </summary>
+        public async Task<InstallerData> CheckInstaller(InstallerData installerData)
+        {
+            // Null email or password are sent as empty values rather than failing.
+            var response = await client.GetAsync($"{apiBaseUrl}?{"checkInstaller"}=true&e={Uri.EscapeDataString(installerData.Email ?? string.Empty)}&p={Uri.EscapeDataString(installerData.PortalPassword ?? string.Empty)}");
+            if (!response.IsSuccessStatusCode)
+            {
+                await PopupNavigation.Instance.PushAsync(new ErrorPopUp(Localization.Error_ServerNotAvailable), true);
+                return null;
+            }
+
+            try
+            {
+                var NewData = JsonConvert.DeserializeObject<InstallerData>(await response.Content.ReadAsStringAsync());
+
+                if (NewData == null || !NewData.Success)
+                {
+                    await PopupNavigation.Instance.PushAsync(new ErrorPopUp(Localization.Error_Unknown), true);
+                    return null;
+                }
+                else
+                {
+                    // Credentials are not copied from the response, so the stored login survives
+                    // the check.
+                    installerData.Partner = NewData.Partner;
+                    installerData.CertValid = NewData.CertValid;
+                    installerData.CertValidUntil = NewData.CertValidUntil;
+                    installerData.FirstName = NewData.FirstName;
+                    installerData.LastName = NewData.LastName;
+                    installerData.Success = NewData.Success;
+                    return installerData;
+                }
+            }
+            catch
+            {
+                await PopupNavigation.Instance.PushAsync(new ErrorPopUp(Localization.Error_Unknown), true);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Never returns null on HTTP failure: callers get an empty result object, which they must
+        /// treat as not registered.
+        /// </summary>
+        public async Task<RegisterDeviceData> RegisterDevice(InstallerData installerData, string deviceSerialNumber)
+        {
+            var response = await client.GetAsync($"{apiBaseUrl}?{"registerStorage"}={deviceSerialNumber}&e={Uri.EscapeDataString(installerData.Email ?? string.Empty)}&p={Uri.EscapeDataString(installerData.PortalPassword ?? string.Empty)}");
+            RegisterDeviceData _data = new RegisterDeviceData();
+
+            if (!response.IsSuccessStatusCode)
+            {
+                await PopupNavigation.Instance.PushAsync(new ErrorPopUp(Localization.Error_ServerNotAvailable), true);
+                return _data;
+            }
+
+            try
+            {
+                // A parse failure is swallowed silently, leaving the empty object; unparseable
+                // JSON may also yield null here.
+                _data = JsonConvert.DeserializeObject<RegisterDeviceData>(await response.Content.ReadAsStringAsync());
+            }
+            catch
+            {
+            }
+
+            return _data;
+        }
+
+        /// <summary>
+        /// Any successful response from an outside site is taken as internet access; exceptions
+        /// such as no network count as offline.
+        /// </summary>
+        public async Task<bool> CheckConnectivity()
+        {
+            try
+            {
+                var response = await client.GetAsync($"https://www.google.de");
+                return response.IsSuccessStatusCode;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+    }
+}

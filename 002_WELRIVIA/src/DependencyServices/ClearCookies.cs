@@ -1,0 +1,17 @@
+using WELRIVIA.DependencyServices;
+using Android.Webkit;
+
+namespace WELRIVIA.DependencyServices
+{
+    public class ClearCookies : IClearCookies
+    {
+        /// <summary>
+        /// Removes every cookie from the single CookieManager shared by all WebViews.
+        /// </summary>
+        public void ClearAllCookies()
+        {
+            var cookieManeger = CookieManager.Instance;
+            cookieManeger.RemoveAllCookie();
+        }
+    }
+}
