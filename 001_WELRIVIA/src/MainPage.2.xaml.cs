@@ -28,7 +28,7 @@ namespace WELRIVIA
                 var storageData = StorageData.SingleOrDefault(x => x.Name == (StoragePicker.SelectedItem as StorageData).Name);
                 if (Connectivity.NetworkAccess == NetworkAccess.Internet)
                 {
-                    var devicePopUp = new DevicePopUp();
+                    var devicePopUp = new DevicePopUp(storageData, InstallerModeActive);
                     devicePopUp.ScanButtonClicked += async (s, e) =>
                     {
                         MobileBarcodeScanner.Initialize(Application.Current);
@@ -114,7 +114,7 @@ namespace WELRIVIA
                     }
                 }
                 else
-                    await Navigation.PushPopupAsync(new DevicePopUp());
+                    await Navigation.PushPopupAsync(new DevicePopUp(storageData, InstallerModeActive));
             }
             catch (Exception)
             {
@@ -193,7 +193,7 @@ namespace WELRIVIA
                                 }
                                 else
                                 {
-                                    tmpInstallerData.InstallationCode = popUp.InstallationCode;
+                                    tmpInstallerData.Email = popUp.InstallationCode;
 
                                     // Waits three seconds on a worker thread before the spinner is
                                     // cleared and the popup is closed.

@@ -1,11 +1,58 @@
+using Rg.Plugins.Popup.Extensions;
+using Rg.Plugins.Popup.Services;
+using System;
+using System.Collections.ObjectModel;
+using WELRIVIA.DependencyServices;
 using WELRIVIA.Extensions;
+using WELRIVIA.Helper;
+using WELRIVIA.PopUps;
+using WELRIVIA.Resources;
+using Xamarin.Essentials;
 using Xamarin.Forms;
+using ZXing.Mobile;
 using PancakeView = Xamarin.Forms.PancakeView;
 
 namespace WELRIVIA
 {
     public partial class MainPage : ContentPage
     {
+        Grid AbsoluteLayout;
+        Image TopImage;
+        Picker StoragePicker;
+        ImageButton EditStorageButton;
+        Button OpenStorageButton;
+        Image ExpanderImage;
+        Xamarin.CommunityToolkit.UI.Views.Expander Expander;
+        Frame LoadingSpinner;
+        Frame EasterEggSpinner;
+
+        readonly FileHelper fileHelper;
+        readonly ApiHelper apiHelper;
+
+        public ObservableCollection<StorageData> StorageData { get; set; }
+        public InstallerData InstallerData { get; set; }
+        public bool InstallerModeActive { get; set; }
+        public bool ConfigViaHotspotVisible { get; set; }
+        public string AppVersion { get; } = AppInfo.VersionString;
+        public bool ShowMulticastButton { get; } = true;
+        public bool LoadingSpinnerActive { get; set; }
+        public bool EasterEggActive { get; set; }
+
+        public MainPage()
+        {
+            InitializeComponent();
+
+            fileHelper = new FileHelper();
+            apiHelper = new ApiHelper();
+
+            StorageData = fileHelper.LoadData();
+            InstallerModeActive = fileHelper.InstallerModeActive();
+            InstallerData = fileHelper.GetInstallerData();
+
+            Expander.PropertyChanged += Expander_PropertyChanged;
+            BindingContext = this;
+        }
+
         /// <summary>
         /// Builds the page in code; overlays are added last so they cover the buttons.
         /// </summary>
@@ -40,7 +87,7 @@ namespace WELRIVIA
             {
                 NumberOfTapsRequired = 1,
             };
-            logoTapGestureRecognizer.Tapped += MitaViaLogo_Tapped;
+            logoTapGestureRecognizer.Tapped += TopImage_Clicked;
             TopImage.GestureRecognizers.Add(logoTapGestureRecognizer);
             mainStackLayout.Children.Add(TopImage);
             #region Installer Mode
@@ -312,6 +359,94 @@ namespace WELRIVIA
             EasterEggSpinner.SetBinding(VisualElement.IsVisibleProperty, "EasterEggActive");
             AbsoluteLayout.Children.Add(EasterEggSpinner);
             this.Content = AbsoluteLayout;
+        }
+
+        private async void Expander_Clicked(object sender, EventArgs e)
+        {
+            await ExpanderImage.RotateTo(Expander.IsExpanded ? 45 : 0);
+        }
+
+        private async void EditStorage_Clicked(object sender, EventArgs e)
+        {
+            if (!(StoragePicker.SelectedItem is StorageData storageData))
+            {
+                await PopupNavigation.Instance.PushAsync(new ErrorPopUp(Localization.Hint_SelectFirst));
+                return;
+            }
+
+            var devicePopUp = new DevicePopUp(storageData, InstallerModeActive);
+            devicePopUp.StorageSaved += EditStorage_StorageEdited;
+            devicePopUp.StorageDeleted += UpdateStorage_StorageUpdated;
+            await Navigation.PushPopupAsync(devicePopUp);
+        }
+
+        private async void ScanCode_Clicked(object sender, EventArgs e)
+        {
+            MobileBarcodeScanner.Initialize(Application.Current);
+            var scanner = new MobileBarcodeScanner();
+            ZXing.Result result = await scanner.Scan();
+
+            if (result != null)
+            {
+                SetLoadingSpinner(true);
+                var storageData = await apiHelper.GetVPN(result.Text);
+                SetLoadingSpinner(false);
+
+                if (storageData == null)
+                {
+                    await PopupNavigation.Instance.PushAsync(new ErrorPopUp(Localization.Error_InvalidQRCode));
+                    return;
+                }
+
+                var devicePopUp = new DevicePopUp(storageData, InstallerModeActive);
+                devicePopUp.StorageSaved += CreateStorage_StorageCreated;
+                await Navigation.PushPopupAsync(devicePopUp);
+            }
+        }
+
+        private async void ScanMDNS_Clicked(object sender, EventArgs e)
+        {
+            await Navigation.PushPopupAsync(new ScanMDNSPopUp());
+        }
+
+        private async void ConfigViaHotspot_Clicked(object sender, EventArgs e)
+        {
+            await Navigation.PushAsync(new WebsiteWrapper(null, true));
+        }
+
+        private async void InstallerInformation_Clicked(object sender, EventArgs e)
+        {
+            await PopupNavigation.Instance.PushAsync(new InformationPopUp(
+                $"{InstallerData.FirstName} {InstallerData.LastName}\n{InstallerData.Email}\n{InstallerData.Partner}\n{InstallerData.CertValidUntil.ToShortDateString()}"));
+        }
+
+        /// <summary>
+        /// Shows the hotspot configuration only in installer mode while the phone is on a Wi-Fi.
+        /// </summary>
+        public void CheckWiFi()
+        {
+            var ssid = DependencyService.Get<IGetWifi>().GetSSID();
+            ConfigViaHotspotVisible = InstallerModeActive && !string.IsNullOrEmpty(ssid);
+            OnPropertyChanged(nameof(ConfigViaHotspotVisible));
+        }
+
+        public void UpdateInstallerAfterDeactivation()
+        {
+            OnPropertyChanged(nameof(InstallerModeActive));
+            ConfigViaHotspotVisible = false;
+            OnPropertyChanged(nameof(ConfigViaHotspotVisible));
+        }
+
+        /// <summary>
+        /// May be called from a worker thread; the change is made on the main thread.
+        /// </summary>
+        private void SetLoadingSpinner(bool active)
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                LoadingSpinnerActive = active;
+                OnPropertyChanged(nameof(LoadingSpinnerActive));
+            });
         }
     }
 }

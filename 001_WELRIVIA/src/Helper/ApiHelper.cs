@@ -11,7 +11,8 @@ namespace WELRIVIA.Helper
     public class ApiHelper
     {
         private readonly HttpClient client;
-        private const string apiBaseUrl = "https://storage-portal.example/api/appv1";
+        private readonly string apiBaseUrl = Environment.GetEnvironmentVariable("WELRIVIA_PORTAL_URL") ?? "https://storage-portal.example/api/appv1";
+        private readonly string connectivityCheckUrl = Environment.GetEnvironmentVariable("WELRIVIA_CONNECTIVITY_URL") ?? "https://www.google.de";
 
         public ApiHelper()
         {
@@ -127,7 +128,7 @@ namespace WELRIVIA.Helper
         {
             try
             {
-                var response = await client.GetAsync($"https://www.google.de");
+                var response = await client.GetAsync(connectivityCheckUrl);
                 return response.IsSuccessStatusCode;
             }
             catch (Exception)

@@ -14,6 +14,8 @@ namespace WELRIVIA.PopUps
     {
         public event EventHandler<StorageEventArgs> StorageSaved;
         public event EventHandler<StorageEventArgs> StorageDeleted;
+        public event EventHandler ScanButtonClicked;
+        public event EventHandler<StorageEventArgs> OkButtonClicked;
 
         public StorageData Data { get; set; }
         public bool InstallerModeActive { get; set; }
@@ -67,7 +69,7 @@ namespace WELRIVIA.PopUps
             confirmPopUp.Confirmed += (o, a) => 
             {
                 new FileHelper().DeleteStorage(Data);
-                StorageDeleted.Invoke(this, new StorageEventArgs() { StorageData = Data });
+                StorageDeleted?.Invoke(this, new StorageEventArgs() { StorageData = Data });
                 // Closes this popup after the confirm popup has handled the deletion.
                 PopupNavigation.Instance.PopAsync();
             };
@@ -88,6 +90,15 @@ namespace WELRIVIA.PopUps
             await PopupNavigation.Instance.PopAsync();
         }
 
+        /// <summary>
+        /// Closes the popup before ScanButtonClicked is raised, so the camera comes up on its own.
+        /// </summary>
+        private async void ScanButton_Clicked(object sender, EventArgs e)
+        {
+            await PopupNavigation.Instance.PopAsync();
+            ScanButtonClicked?.Invoke(this, EventArgs.Empty);
+        }
+
         private async void SaveButton_Clicked(object sender, EventArgs e)
         {
             try
@@ -99,8 +110,9 @@ namespace WELRIVIA.PopUps
                 Data.Password = PasswordEntry.Text.Trim();
 
                 new FileHelper().SaveStorage(Data);
-                StorageSaved.Invoke(this, new StorageEventArgs() { StorageData = Data });
+                StorageSaved?.Invoke(this, new StorageEventArgs() { StorageData = Data });
                 await PopupNavigation.Instance.PopAsync();
+                OkButtonClicked?.Invoke(this, new StorageEventArgs() { StorageData = Data });
             }
             catch (BusinessRuleException bre)
             {

@@ -14,10 +14,26 @@ namespace WELRIVIA.PopUps
         /// </summary>
         public event EventHandler<bool> Confirmed;
 
-		public InformationPopUp(string message)
+        /// <summary>
+        /// okText replaces the Ok button's text; cancelText shows a second button that closes the
+        /// popup without raising Confirmed.
+        /// </summary>
+		public InformationPopUp(string message, string okText = null, string cancelText = null)
 		{
 			InitializeComponent ();
             InformationLabel.Text = message;
+            if (okText != null)
+                OkButton.Text = okText;
+            if (cancelText != null)
+            {
+                CancelButton.Text = cancelText;
+                CancelButton.IsVisible = true;
+            }
+        }
+
+        private async void CancelButton_Clicked(object sender, EventArgs e)
+        {
+            await PopupNavigation.Instance.PopAsync(true);
         }
 
         private async void OkButton_Clicked(object sender, EventArgs e)

@@ -222,6 +222,15 @@ namespace WELRIVIA.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to No connection to the internet..
+        /// </summary>
+        internal static string Error_NoConnectivity {
+            get {
+                return ResourceManager.GetString("Error_NoConnectivity", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Server not available..
         /// </summary>
         internal static string Error_ServerNotAvailable {

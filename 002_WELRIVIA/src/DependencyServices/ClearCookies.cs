@@ -1,6 +1,8 @@
 using WELRIVIA.DependencyServices;
 using Android.Webkit;
 
+[assembly: Xamarin.Forms.Dependency(typeof(WELRIVIA.DependencyServices.ClearCookies))]
+
 namespace WELRIVIA.DependencyServices
 {
     public class ClearCookies : IClearCookies

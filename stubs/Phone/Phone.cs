@@ -1,0 +1,224 @@
+// The stand-in phone: starts App as the Android host would, runs its main thread, shows the top
+// popup or page as text with a number on each control, and takes the commands a user would give.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Rg.Plugins.Popup.Services;
+using WELRIVIA;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace Phone
+{
+    public class Phone
+    {
+        public const string Commands = "tap N | type N TEXT | pick N INDEX | back | sleep | resume | show | quit";
+
+        readonly BlockingCollection<(Action Action, bool IsWork)> _queue = new BlockingCollection<(Action, bool)>();
+        readonly Thread _mainThread = Thread.CurrentThread;
+        readonly List<(Element Element, int Row)> _controls = new List<(Element, int)>();
+        internal int RunningHandlers;
+
+        public App App { get; }
+
+        public Phone()
+        {
+            // The app's documents folder, which Android always has.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "/Documents");
+            SynchronizationContext.SetSynchronizationContext(new MainThreadContext(this));
+            Device.PlatformServices = new PlatformServices(this);
+            DependencyService.Register<ISystemResourcesProvider, SystemResources>();
+            while (PopupNavigation.Instance.PopupStack.Count > 0)
+                PopupNavigation.Instance.PopAsync();
+
+            App = new App();
+            App.SendStart();
+            Settle();
+        }
+
+        internal bool OnMainThread => Thread.CurrentThread == _mainThread;
+
+        internal void Post(Action action, bool isWork) => _queue.Add((action, isWork));
+
+        /// <summary>
+        /// Runs the main thread until no handler is running and no work has come for a moment.
+        /// </summary>
+        public void Settle(int timeoutMilliseconds = 30000)
+        {
+            long deadline = Environment.TickCount64 + timeoutMilliseconds, lastWork = Environment.TickCount64;
+            while (Environment.TickCount64 < deadline)
+            {
+                if (_queue.TryTake(out var item, 10))
+                {
+                    item.Action();
+                    if (item.IsWork)
+                        lastWork = Environment.TickCount64;
+                }
+                else if (Volatile.Read(ref RunningHandlers) == 0 && Environment.TickCount64 - lastWork > 100)
+                    return;
+            }
+        }
+
+        /// <summary>
+        /// Runs one command and lets the app settle; false for quit.
+        /// </summary>
+        public bool Run(string command)
+        {
+            var words = command.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            Screen();
+            var control = words.Length > 1 && int.TryParse(words[1], out var number) && number >= 1 && number <= _controls.Count
+                ? _controls[number - 1].Element : null;
+            switch (words.FirstOrDefault())
+            {
+                case "tap" when control != null:
+                    Tap(control);
+                    break;
+                case "type" when control is Entry entry:
+                    entry.Text = words.Length > 2 ? words[2] : "";
+                    break;
+                case "pick" when control is Picker picker && words.Length > 2 && int.TryParse(words[2], out var index):
+                    picker.SelectedIndex = index;
+                    break;
+                case "back":
+                    if (PopupNavigation.Instance.PopupStack.Count > 0)
+                        PopupNavigation.Instance.PopAsync();
+                    else
+                        App.MainPage.SendBackButtonPressed();
+                    break;
+                case "sleep":
+                    App.SendSleep();
+                    break;
+                case "resume":
+                    App.SendResume();
+                    break;
+                case "show":
+                case null:
+                    break;
+                case "quit":
+                    return false;
+                default:
+                    Console.WriteLine($"[phone] commands: {Commands}");
+                    break;
+            }
+            Settle();
+            return true;
+        }
+
+        void Tap(Element element)
+        {
+            var row = _controls.First(c => c.Element == element).Row;
+            if (element is VisualElement visual && !visual.IsEnabled)
+                return;
+            switch (element)
+            {
+                case ListView list:
+                    list.NotifyRowTapped(0, row, null);
+                    break;
+                case Button button:
+                    ((IButtonController)button).SendClicked();
+                    break;
+                case ImageButton imageButton:
+                    ((IButtonController)imageButton).SendClicked();
+                    break;
+                case View view:
+                    foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+                        tap.SendTapped(view);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The top popup, else the top page, as text.
+        /// </summary>
+        public string Screen()
+        {
+            _controls.Clear();
+            var popups = PopupNavigation.Instance.PopupStack;
+            Page page = popups.Count > 0 ? popups[popups.Count - 1] : App.MainPage;
+            while (page is NavigationPage navigation)
+                page = navigation.CurrentPage;
+            var screen = new StringBuilder($"==== {page.Title ?? ""} ====\n");
+            Show(page, screen);
+            return screen.ToString();
+        }
+
+        void Show(Element element, StringBuilder screen)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+                return;
+            var disabled = element is VisualElement { IsEnabled: false } ? " (disabled)" : "";
+            switch (element)
+            {
+                case Label label when !string.IsNullOrEmpty(label.Text):
+                    screen.AppendLine(label.Text);
+                    break;
+                case Button button:
+                    screen.AppendLine($"[{Number(button)}] <{button.Text}>{disabled}");
+                    break;
+                case ImageButton imageButton:
+                    screen.AppendLine($"[{Number(imageButton)}] <{ImageName(imageButton.Source)}>{disabled}");
+                    break;
+                case Entry entry:
+                    var text = entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text;
+                    screen.AppendLine($"[{Number(entry)}] {entry.Placeholder}: [{text}]");
+                    break;
+                case Picker picker:
+                    screen.AppendLine($"[{Number(picker)}] {picker.Title}: " +
+                        string.Join(" | ", picker.Items.Select((item, index) => index == picker.SelectedIndex ? $"{index}={item} (selected)" : $"{index}={item}")));
+                    break;
+                case ActivityIndicator indicator when indicator.IsRunning:
+                    screen.AppendLine("(loading...)");
+                    break;
+                case WebView webView:
+                    screen.AppendLine(webView.Source switch
+                    {
+                        UrlWebViewSource url => $"web page: {url.Url}",
+                        HtmlWebViewSource html => "web page: " + Regex.Replace(Regex.Replace(html.Html, "<head>.*</head>|<[^>]+>", " ", RegexOptions.Singleline), @"\s+", " ").Trim(),
+                        _ => "web page: (none)",
+                    });
+                    break;
+                case ListView list:
+                    var row = 0;
+                    foreach (var cell in ((ITemplatedItemsView<Cell>)list).TemplatedItems)
+                    {
+                        _controls.Add((list, row++));
+                        var item = new StringBuilder();
+                        Show(((ViewCell)cell).View, item);
+                        screen.AppendLine($"[{_controls.Count}] " + item.ToString().Trim().Replace("\n", " / "));
+                    }
+                    return;
+                case Image image when image.GestureRecognizers.Count > 0:
+                    screen.AppendLine($"[{Number(image)}] <{ImageName(image.Source)}>");
+                    break;
+                case Image image when element.GetType() != typeof(Image):
+                    screen.AppendLine($"({element.GetType().Name} {ImageName(image.Source)}, turned {image.Rotation % 360:0} degrees)");
+                    break;
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren)
+                Show(child, screen);
+        }
+
+        int Number(Element element)
+        {
+            _controls.Add((element, 0));
+            return _controls.Count;
+        }
+
+        /// <summary>
+        /// The embedded resource an image comes from, as its file name.
+        /// </summary>
+        static string ImageName(ImageSource source) => ResourceName((source as StreamImageSource)?.Stream) ?? "image";
+
+        static string ResourceName(Delegate loader)
+        {
+            var values = loader?.Target?.GetType().GetFields().Select(field => field.GetValue(loader.Target)).ToList();
+            return values?.OfType<string>().Select(name => name.Replace("WELRIVIA.Assets.", "").Replace(".png", "")).FirstOrDefault()
+                ?? values?.OfType<Delegate>().Select(ResourceName).FirstOrDefault(name => name != null);
+        }
+    }
+}
