@@ -1,0 +1,191 @@
+// Stand-in for what the app reaches over the network, bound to 127.0.0.1 only and answering
+// from a JSON data file: the storage portal's API (getVPN, checkInstaller, registerStorage),
+// the connectivity-check address (any other path answers 200), and the WelriVia devices,
+// which answer DNS-SD PTR queries for _welrivia._tcp.local. with PTR, SRV, TXT and A records.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+
+namespace Network
+{
+    public sealed class StandInNetwork : IDisposable
+    {
+        const string Service = "_welrivia._tcp.local.";
+        readonly JsonObject _data;
+        readonly HttpListener _http = new HttpListener();
+        readonly UdpClient _mdns;
+
+        public StandInNetwork(string dataPath, int httpPort, int mdnsPort)
+        {
+            _data = JsonNode.Parse(File.ReadAllText(dataPath)).AsObject();
+            _http.Prefixes.Add($"http://127.0.0.1:{httpPort}/");
+            _http.Start();
+            _mdns = new UdpClient(new IPEndPoint(IPAddress.Loopback, mdnsPort));
+            MdnsPort = ((IPEndPoint)_mdns.Client.LocalEndPoint).Port;
+            _ = ServeHttp();
+            _ = ServeMdns();
+        }
+
+        public int MdnsPort { get; }
+
+        public void Dispose()
+        {
+            _http.Close();
+            _mdns.Dispose();
+        }
+
+        async Task ServeHttp()
+        {
+            while (_http.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = await _http.GetContextAsync();
+                }
+                catch (Exception) when (!_http.IsListening)
+                {
+                    return;
+                }
+                var answer = context.Request.Url.AbsolutePath.TrimEnd('/') == "/api/appv1"
+                    ? Portal(context.Request.QueryString)
+                    : new JsonObject { ["online"] = true };
+                var body = Encoding.UTF8.GetBytes(answer.ToJsonString());
+                context.Response.ContentType = "application/json";
+                context.Response.OutputStream.Write(body);
+                context.Response.Close();
+            }
+        }
+
+        JsonObject Portal(System.Collections.Specialized.NameValueCollection query)
+        {
+            lock (_data)
+            {
+                if (query["getVPN"] != null)
+                {
+                    var storage = Items("storages").FirstOrDefault(s => (string)s["code"] == query["getVPN"]);
+                    if (storage == null)
+                        return new JsonObject { ["Success"] = false };
+                    var answer = storage.DeepClone().AsObject();
+                    answer.Remove("code");
+                    answer["Success"] = true;
+                    return answer;
+                }
+
+                var installer = Items("installers").FirstOrDefault(i => (string)i["Email"] == query["e"] && (string)i["Password"] == query["p"]);
+                if (installer == null)
+                    return new JsonObject { ["Success"] = false };
+                var certValidUntil = DateTime.Today.AddDays((int)installer["CertValidDays"]);
+                var certValid = (bool)installer["CertValid"] && certValidUntil >= DateTime.Today;
+
+                if (query["checkInstaller"] != null)
+                    return new JsonObject
+                    {
+                        ["Success"] = true,
+                        ["Partner"] = (string)installer["Partner"],
+                        ["CertValid"] = (bool)installer["CertValid"],
+                        ["CertValidUntil"] = certValidUntil.ToString("yyyy-MM-dd"),
+                        ["FirstName"] = (string)installer["FirstName"],
+                        ["LastName"] = (string)installer["LastName"],
+                    };
+
+                if (query["registerStorage"] != null)
+                {
+                    if (!certValid)
+                        return new JsonObject { ["Success"] = true, ["CertValid"] = false, ["Register"] = false };
+                    var registered = _data["registered"].AsArray();
+                    var serial = query["registerStorage"];
+                    var isNew = !registered.Any(r => (string)r == serial);
+                    if (isNew)
+                    {
+                        registered.Add(serial);
+                        Console.WriteLine($"[portal] registered {serial} for {query["e"]}");
+                    }
+                    return new JsonObject { ["Success"] = true, ["CertValid"] = true, ["Register"] = isNew };
+                }
+                return new JsonObject { ["Success"] = false };
+            }
+        }
+
+        IEnumerable<JsonNode> Items(string name) => _data[name].AsArray();
+
+        async Task ServeMdns()
+        {
+            while (true)
+            {
+                UdpReceiveResult query;
+                try
+                {
+                    query = await _mdns.ReceiveAsync();
+                }
+                catch (ObjectDisposedException)
+                {
+                    return;
+                }
+                if (!AsksForService(query.Buffer))
+                    continue;
+                foreach (var device in Items("devices"))
+                {
+                    var answer = DeviceAnswer(device);
+                    await _mdns.SendAsync(answer, answer.Length, query.RemoteEndPoint);
+                }
+            }
+        }
+
+        /// <summary>
+        /// True for a DNS query whose first question is a PTR question for the WelriVia service.
+        /// </summary>
+        static bool AsksForService(byte[] message)
+        {
+            if (message.Length < 12 || (message[2] & 0x80) != 0 || (message[4] << 8 | message[5]) == 0)
+                return false;
+            var labels = new List<string>();
+            int position = 12;
+            while (position < message.Length && message[position] != 0 && position + 1 + message[position] <= message.Length)
+            {
+                labels.Add(Encoding.UTF8.GetString(message, position + 1, message[position]));
+                position += 1 + message[position];
+            }
+            return position + 3 < message.Length
+                && string.Equals(string.Join(".", labels) + ".", Service, StringComparison.OrdinalIgnoreCase)
+                && (message[position + 1] << 8 | message[position + 2]) == 12;
+        }
+
+        static byte[] DeviceAnswer(JsonNode device)
+        {
+            var name = (string)device["name"];
+            var instance = $"{name}.{Service}";
+            var host = new string(name.Select(c => char.IsLetterOrDigit(c) ? char.ToLowerInvariant(c) : '-').ToArray()) + ".local.";
+            var message = new List<byte> { 0, 0, 0x84, 0, 0, 0, 0, 1, 0, 0, 0, 3 };
+            Record(message, Service, 12, Name(instance));
+            Record(message, instance, 33, new byte[] { 0, 0, 0, 0, 0, 80 }.Concat(Name(host)).ToArray());
+            Record(message, instance, 16, new[] { "vpn", "serial", "artno" }
+                .SelectMany(key => Text($"{key}={(string)device[key]}")).ToArray());
+            Record(message, host, 1, IPAddress.Parse((string)device["ip"]).GetAddressBytes());
+            return message.ToArray();
+        }
+
+        static void Record(List<byte> message, string name, int type, byte[] data)
+        {
+            message.AddRange(Name(name));
+            message.AddRange(new byte[] { 0, (byte)type, 0, 1, 0, 0, 0, 120, (byte)(data.Length >> 8), (byte)data.Length });
+            message.AddRange(data);
+        }
+
+        static byte[] Name(string name) =>
+            name.TrimEnd('.').Split('.').SelectMany(Text).Append((byte)0).ToArray();
+
+        static byte[] Text(string text)
+        {
+            var bytes = Encoding.UTF8.GetBytes(text);
+            return bytes.Prepend((byte)bytes.Length).ToArray();
+        }
+    }
+}
