@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 
-namespace Network
+namespace StandIn
 {
     static class Program
     {

@@ -13,7 +13,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 
-namespace Network
+namespace StandIn
 {
     public sealed class StandInNetwork : IDisposable
     {

@@ -13,16 +13,17 @@ using WELRIVIA;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
-namespace Phone
+namespace StandIn
 {
     public class Phone
     {
         public const string Commands = "tap N | type N TEXT | pick N INDEX | back | sleep | resume | show | quit";
 
-        readonly BlockingCollection<(Action Action, bool IsWork)> _queue = new BlockingCollection<(Action, bool)>();
+        // One main thread per process: Xamarin.Forms keeps the first ticker it is given.
+        static readonly BlockingCollection<(Action Action, bool IsWork)> _queue = new BlockingCollection<(Action, bool)>();
         readonly Thread _mainThread = Thread.CurrentThread;
         readonly List<(Element Element, int Row)> _controls = new List<(Element, int)>();
-        internal int RunningHandlers;
+        internal static int RunningHandlers;
 
         public App App { get; }
 
@@ -30,7 +31,7 @@ namespace Phone
         {
             // The app's documents folder, which Android always has.
             Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "/Documents");
-            SynchronizationContext.SetSynchronizationContext(new MainThreadContext(this));
+            SynchronizationContext.SetSynchronizationContext(new MainThreadContext());
             Device.PlatformServices = new PlatformServices(this);
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
             while (PopupNavigation.Instance.PopupStack.Count > 0)
@@ -43,7 +44,7 @@ namespace Phone
 
         internal bool OnMainThread => Thread.CurrentThread == _mainThread;
 
-        internal void Post(Action action, bool isWork) => _queue.Add((action, isWork));
+        internal static void Post(Action action, bool isWork) => _queue.Add((action, isWork));
 
         /// <summary>
         /// Runs the main thread until no handler is running and no work has come for a moment.

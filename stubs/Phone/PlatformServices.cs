@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
-namespace Phone
+namespace StandIn
 {
     class PlatformServices : IPlatformServices
     {
@@ -28,9 +28,9 @@ namespace Phone
 
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
 
-        public void BeginInvokeOnMainThread(Action action) => _phone.Post(action, true);
+        public void BeginInvokeOnMainThread(Action action) => Phone.Post(action, true);
 
-        public Ticker CreateTicker() => new PhoneTicker(_phone);
+        public Ticker CreateTicker() => new PhoneTicker();
 
         /// <summary>
         /// The loaded assemblies and the Android head's, whose dependency services the app gets.
@@ -66,7 +66,7 @@ namespace Phone
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             Timer timer = null;
-            timer = new Timer(_ => _phone.Post(() =>
+            timer = new Timer(_ => Phone.Post(() =>
             {
                 if (!callback())
                     timer.Dispose();
@@ -83,17 +83,11 @@ namespace Phone
     /// </summary>
     class PhoneTicker : Ticker
     {
-        readonly Phone _phone;
         Timer _timer;
-
-        public PhoneTicker(Phone phone)
-        {
-            _phone = phone;
-        }
 
         protected override void EnableTimer()
         {
-            _timer = new Timer(_ => _phone.Post(() => SendSignals(), false), null, 16, 16);
+            _timer = new Timer(_ => Phone.Post(() => SendSignals(), false), null, 16, 16);
         }
 
         protected override void DisableTimer()
@@ -114,17 +108,10 @@ namespace Phone
     /// </summary>
     class MainThreadContext : SynchronizationContext
     {
-        readonly Phone _phone;
+        public override void Post(SendOrPostCallback d, object state) => Phone.Post(() => d(state), true);
 
-        public MainThreadContext(Phone phone)
-        {
-            _phone = phone;
-        }
+        public override void OperationStarted() => Interlocked.Increment(ref Phone.RunningHandlers);
 
-        public override void Post(SendOrPostCallback d, object state) => _phone.Post(() => d(state), true);
-
-        public override void OperationStarted() => Interlocked.Increment(ref _phone.RunningHandlers);
-
-        public override void OperationCompleted() => Interlocked.Decrement(ref _phone.RunningHandlers);
+        public override void OperationCompleted() => Interlocked.Decrement(ref Phone.RunningHandlers);
     }
 }

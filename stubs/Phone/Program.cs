@@ -1,6 +1,6 @@
 using System;
 
-namespace Phone
+namespace StandIn
 {
     static class Program
     {
