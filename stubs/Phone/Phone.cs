@@ -72,12 +72,12 @@ namespace StandIn
         {
             var words = command.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
             Screen();
-            var control = words.Length > 1 && int.TryParse(words[1], out var number) && number >= 1 && number <= _controls.Count
-                ? _controls[number - 1].Element : null;
+            var number = words.Length > 1 && int.TryParse(words[1], out var parsed) ? parsed : 0;
+            var (control, row) = number >= 1 && number <= _controls.Count ? _controls[number - 1] : (null, 0);
             switch (words.FirstOrDefault())
             {
                 case "tap" when control != null:
-                    Tap(control);
+                    Tap(control, row);
                     break;
                 case "type" when control is Entry entry:
                     entry.Text = words.Length > 2 ? words[2] : "";
@@ -110,9 +110,8 @@ namespace StandIn
             return true;
         }
 
-        void Tap(Element element)
+        void Tap(Element element, int row)
         {
-            var row = _controls.First(c => c.Element == element).Row;
             if (element is VisualElement visual && !visual.IsEnabled)
                 return;
             switch (element)

@@ -79,6 +79,15 @@ namespace WELRIVIA.Tests
             Tap(control);
         }
 
+        /// <summary>
+        /// Opens the "+" menu, closing what its expansion brings up (the installer's code input).
+        /// </summary>
+        protected void OpenMenu()
+        {
+            Tap("<add_yellow>");
+            Phone.Run("back");
+        }
+
         protected int Number(string control)
         {
             var screen = Screen;
@@ -101,7 +110,7 @@ namespace WELRIVIA.Tests
             return installer;
         }
 
-        protected static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

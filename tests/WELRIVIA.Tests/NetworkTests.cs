@@ -1,0 +1,111 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using WELRIVIA.Helper;
+using Xunit;
+
+namespace WELRIVIA.Tests
+{
+    public class NetworkTests : PhoneTest
+    {
+        [Fact]
+        public void FindsDevicesOnTheLocalNetworkAndOpensOne()
+        {
+            Start();
+            OpenMenu();
+            Tap("<network_yellow>");
+            Assert.Contains("WelriVia Garage / 127.0.0.2", Screen);
+            Assert.Contains("WelriVia Cellar / 127.0.0.3", Screen);
+
+            Tap("<Scan available devices>");
+            Tap("WelriVia Cellar");
+            Assert.Contains("127.0.0.3", Screen);
+            Tap("<Open>");
+
+            Assert.IsType<WebsiteWrapper>(App.GlobalNavigation.NavigationStack.Last());
+            Assert.Contains("web page: http://127.0.0.3/shared/logincheck.php?r=true&u=user", Screen);
+        }
+
+        [Fact]
+        public void SaysSoWhenNoDeviceAnswers()
+        {
+            Environment.SetEnvironmentVariable("WELRIVIA_MDNS_ADDRESS", $"127.0.0.1:{FreePort()}");
+            Start();
+            OpenMenu();
+            Tap("<network_yellow>");
+
+            Assert.Contains("No WelriVia device found.", Screen);
+        }
+
+        static T Call<T>(Func<Task<T>> call) => Task.Run(call).Result;
+
+        ApiHelper PortalAt(ScriptedServer server)
+        {
+            Environment.SetEnvironmentVariable("WELRIVIA_PORTAL_URL", server.Url);
+            Start();
+            return new ApiHelper();
+        }
+
+        [Fact]
+        public void GetVpnEscapesThePercentSign()
+        {
+            using var server = new ScriptedServer(200, "{\"Success\":true,\"Vpn\":\"vpn1001\"}");
+            var api = PortalAt(server);
+
+            Assert.Equal("vpn1001", Call(() => api.GetVPN("WRV%SN1001")).Vpn);
+            Assert.EndsWith("?getVPN=WRV%25SN1001", server.LastRequest);
+        }
+
+        [Fact]
+        public void AFailedRequestShowsServerNotAvailable()
+        {
+            using var server = new ScriptedServer(500, "");
+            var api = PortalAt(server);
+
+            Assert.Null(Call(() => api.GetVPN("WRV-QR-1001")));
+            Assert.Contains("Server not available.", Screen);
+        }
+
+        [Fact]
+        public void AnUnreadableAnswerShowsUnknownError()
+        {
+            using var server = new ScriptedServer(200, "<html>maintenance</html>");
+            var api = PortalAt(server);
+
+            Assert.Null(Call(() => api.GetVPN("WRV-QR-1001")));
+            Assert.Contains("Unknown error.", Screen);
+        }
+
+        [Fact]
+        public void RegisterDeviceGivesAnEmptyResultWhenTheRequestFails()
+        {
+            using var server = new ScriptedServer(503, "");
+            var api = PortalAt(server);
+
+            var result = Call(() => api.RegisterDevice(new InstallerData { Email = "valid@installer.test", PortalPassword = "secret" }, "SN1001"));
+            Assert.False(result.Success);
+            Assert.False(result.Register);
+            Assert.Contains("Server not available.", Screen);
+        }
+
+        [Fact]
+        public void CheckInstallerKeepsTheStoredLogin()
+        {
+            Start();
+            var installer = new InstallerData { Email = "valid@installer.test", PortalPassword = "secret" };
+
+            var checkedInstaller = Call(() => new ApiHelper().CheckInstaller(installer));
+            Assert.Same(installer, checkedInstaller);
+            Assert.Equal(("valid@installer.test", "secret", "Vera", true), (installer.Email, installer.PortalPassword, installer.FirstName, installer.CertValid));
+        }
+
+        [Fact]
+        public void CheckConnectivityIsFalseWhenNothingAnswers()
+        {
+            Environment.SetEnvironmentVariable("WELRIVIA_CONNECTIVITY_URL", $"http://127.0.0.1:{FreePort()}/");
+            Start();
+
+            Assert.False(Call(() => new ApiHelper().CheckConnectivity()));
+        }
+    }
+}
