@@ -165,7 +165,7 @@ namespace WELRIVIA
 
                         fileHelper.RemoveDeviceFromQueue(device);
                     }
-                    InformationPopUp informationPopUp = new InformationPopUp(Localization.Hint_DevicesRegistered);
+                    InformationPopUp informationPopUp = new InformationPopUp(string.Format(Localization.Hint_DevicesRegistered, queuedDevices.Count));
                     await PopupNavigation.Instance.PushAsync(informationPopUp, true);
                 };
                 await PopupNavigation.Instance.PushAsync(confirmPopUp, true);

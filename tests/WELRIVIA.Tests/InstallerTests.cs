@@ -60,6 +60,23 @@ namespace WELRIVIA.Tests
         }
 
         [Fact]
+        public void AsksWhetherToGoOnWhenThePortalIsLostAfterTheCode()
+        {
+            Start();
+            Tap("<add_yellow>");
+            Network.Dispose();
+            Type("User:", "valid@installer.test");
+            Tap("<OK>");
+            Assert.Contains("Es ist nicht möglich auf die API zuzugreifen", Screen);
+
+            Tap("<No>");
+            Assert.Contains("User: [valid@installer.test]", Screen);
+            Tap("<OK>");
+            Tap("<Yes>");
+            Assert.Contains("Enter QR code password\nvalid@installer.test", Screen);
+        }
+
+        [Fact]
         public void StartWarnsOfTheCertificateAndOffersTheHotspotOnWifi()
         {
             Installer("expiring@installer.test", certValidDays: 20);

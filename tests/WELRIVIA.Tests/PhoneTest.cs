@@ -103,9 +103,9 @@ namespace WELRIVIA.Tests
             return storage;
         }
 
-        protected InstallerData Installer(string email, int certValidDays = 365, bool certValid = true)
+        protected InstallerData Installer(string email, int certValidDays = 365, string password = "secret")
         {
-            var installer = new InstallerData { Email = email, PortalPassword = "secret", FirstName = "Vera", LastName = "Valid", Partner = "Solar Partner GmbH", CertValid = certValid, CertValidUntil = DateTime.Today.AddDays(certValidDays), Success = true };
+            var installer = new InstallerData { Email = email, PortalPassword = password, FirstName = "Vera", LastName = "Valid", Partner = "Solar Partner GmbH", CertValid = true, CertValidUntil = DateTime.Today.AddDays(certValidDays), Success = true };
             Files.SetInstallerMode(installer);
             return installer;
         }

@@ -6,8 +6,8 @@ using System.Threading.Tasks;
 namespace WELRIVIA.Tests
 {
     /// <summary>
-    /// An HTTP server on 127.0.0.1 that gives every request the same answer and keeps the last
-    /// request's raw address.
+    /// An HTTP server on 127.0.0.1 that gives every request the same answer, counts the requests
+    /// and keeps the last one's raw address.
     /// </summary>
     sealed class ScriptedServer : IDisposable
     {
@@ -24,6 +24,7 @@ namespace WELRIVIA.Tests
                 {
                     var context = await _listener.GetContextAsync();
                     LastRequest = context.Request.RawUrl;
+                    Requests++;
                     context.Response.StatusCode = status;
                     context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(body));
                     context.Response.Close();
@@ -34,6 +35,8 @@ namespace WELRIVIA.Tests
         public string Url { get; }
 
         public string LastRequest { get; private set; }
+
+        public int Requests { get; private set; }
 
         public void Dispose() => _listener.Close();
     }
