@@ -1,4 +1,5 @@
-// Stand-in for the Android APIs that the Android head calls (Android can't run here). The Wi-Fi
+// Stand-in for the Android APIs that the Android head calls (Android can't run here), and the
+// activity lifecycle through which the stand-in phone starts the head's MainActivity. The Wi-Fi
 // network the phone is on comes from the setting WELRIVIA_WIFI_SSID (unset: not on Wi-Fi);
 // what would change the device (cookies, activities, locks) is reported on standard output.
 using System;
@@ -23,6 +24,62 @@ namespace Android.App
     public static class Application
     {
         public static Context Context { get; } = new Context();
+    }
+
+    /// <summary>
+    /// Marks an activity for the manifest; MainLauncher is the one the launcher starts.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ActivityAttribute : Attribute
+    {
+        public string Label { get; set; }
+        public bool MainLauncher { get; set; }
+    }
+
+    /// <summary>
+    /// A screen of the app; the system moves it through its lifecycle by an Instrumentation.
+    /// </summary>
+    public class Activity : Context
+    {
+        protected internal virtual void OnCreate(Android.OS.Bundle savedInstanceState)
+        {
+        }
+
+        protected internal virtual void OnStart()
+        {
+        }
+
+        protected internal virtual void OnRestart()
+        {
+        }
+
+        protected internal virtual void OnStop()
+        {
+        }
+    }
+
+    /// <summary>
+    /// The system's calls of an activity's lifecycle methods.
+    /// </summary>
+    public class Instrumentation
+    {
+        public void CallActivityOnCreate(Activity activity, Android.OS.Bundle icicle) => activity.OnCreate(icicle);
+
+        public void CallActivityOnStart(Activity activity) => activity.OnStart();
+
+        public void CallActivityOnRestart(Activity activity) => activity.OnRestart();
+
+        public void CallActivityOnStop(Activity activity) => activity.OnStop();
+    }
+}
+
+namespace Android.OS
+{
+    /// <summary>
+    /// An activity's saved state; the stand-in phone never saves any, so it is always empty.
+    /// </summary>
+    public class Bundle
+    {
     }
 }
 

@@ -28,6 +28,17 @@ namespace Xamarin.Essentials
             Assembly.Load(new AssemblyName("WELRIVIA")).GetName().Version.ToString(3);
     }
 
+    public static class Platform
+    {
+        /// <summary>
+        /// On Android this keeps the current activity for the APIs that need one; the stand-in's
+        /// APIs need none.
+        /// </summary>
+        public static void Init(Android.App.Activity activity, Android.OS.Bundle bundle)
+        {
+        }
+    }
+
     public static class Launcher
     {
         public static Task OpenAsync(Uri uri)

@@ -1,15 +1,16 @@
-// The stand-in phone: starts App as the Android host would, runs its main thread, shows the top
-// popup or page as text with a number on each control, and takes the commands a user would give.
+// The stand-in phone: launches the Android head's MainActivity as the Android host would, runs
+// its main thread, shows the top popup or page of the Application that the activity loaded as
+// text with a number on each control, and takes the commands a user would give.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Rg.Plugins.Popup.Services;
-using WELRIVIA;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -24,8 +25,10 @@ namespace StandIn
         readonly Thread _mainThread = Thread.CurrentThread;
         readonly List<(Element Element, int Row)> _controls = new List<(Element, int)>();
         internal static int RunningHandlers;
+        readonly Android.App.Instrumentation _system = new Android.App.Instrumentation();
+        readonly Android.App.Activity _activity;
 
-        public App App { get; }
+        public Application App => Application.Current;
 
         public Phone()
         {
@@ -37,8 +40,11 @@ namespace StandIn
             while (PopupNavigation.Instance.PopupStack.Count > 0)
                 PopupNavigation.Instance.PopAsync();
 
-            App = new App();
-            App.SendStart();
+            // Android starts the activity that the manifest names as the launcher: created, then started.
+            _activity = (Android.App.Activity)Activator.CreateInstance(Assembly.Load("WELRIVIA.Android").GetTypes()
+                .Single(type => type.GetCustomAttribute<Android.App.ActivityAttribute>()?.MainLauncher == true));
+            _system.CallActivityOnCreate(_activity, null);
+            _system.CallActivityOnStart(_activity);
             Settle();
         }
 
@@ -92,10 +98,11 @@ namespace StandIn
                         App.MainPage.SendBackButtonPressed();
                     break;
                 case "sleep":
-                    App.SendSleep();
+                    _system.CallActivityOnStop(_activity);
                     break;
                 case "resume":
-                    App.SendResume();
+                    _system.CallActivityOnRestart(_activity);
+                    _system.CallActivityOnStart(_activity);
                     break;
                 case "show":
                 case null:

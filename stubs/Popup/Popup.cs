@@ -9,6 +9,20 @@ using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 
+namespace Rg.Plugins.Popup
+{
+    public static class Popup
+    {
+        /// <summary>
+        /// On Android this hooks the popups into the activity; the stand-in's popup stack lies
+        /// over the main page by itself, so there is nothing to set up.
+        /// </summary>
+        public static void Init(Android.Content.Context context)
+        {
+        }
+    }
+}
+
 namespace Rg.Plugins.Popup.Pages
 {
     /// <summary>
