@@ -10,6 +10,8 @@ namespace WELRIVIA {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WebsiteWrapper : ContentPage {
         public bool PageIsLoading { get; set; } = true;
+        private readonly string remoteAccessBaseUrl = Environment.GetEnvironmentVariable("WELRIVIA_REMOTE_ACCESS_URL") ?? "https://portal.remote-access.example/RemoteAccess3XPN";
+        private readonly string hotspotDeviceAddress = Environment.GetEnvironmentVariable("WELRIVIA_HOTSPOT_ADDRESS") ?? "192.168.2.234";
 
         public WebsiteWrapper(StorageData data, bool configViaHotspot = false, string directlyConnectedIp = "") {
 
@@ -29,7 +31,7 @@ namespace WELRIVIA {
 
 
             if (configViaHotspot) {
-                url = $"http://192.168.2.234/shared/logincheck.php?r=true&u=installer&p=DEVICE_PASSWORD";
+                url = $"http://{hotspotDeviceAddress}/shared/logincheck.php?r=true&u=installer&p=DEVICE_PASSWORD";
             }
 
             if (!string.IsNullOrWhiteSpace(directlyConnectedIp) && data == null) {
@@ -38,7 +40,7 @@ namespace WELRIVIA {
 
 
             if (data != null && !configViaHotspot && string.IsNullOrWhiteSpace(directlyConnectedIp)) {
-                url = $"https://portal.remote-access.example/RemoteAccess3XPN/{data.Vpn}/shared/logincheck.php?r=true&u={data.UserName}&p={data.Password}";
+                url = $"{remoteAccessBaseUrl}/{data.Vpn}/shared/logincheck.php?r=true&u={data.UserName}&p={data.Password}";
             }
 
             WebView.Source = url;

@@ -16,7 +16,7 @@ namespace StandIn
             var data = args.Length > 2 ? args[2] : Path.Combine(AppContext.BaseDirectory, "data.json");
             using (new StandInNetwork(data, httpPort, mdnsPort))
             {
-                Console.WriteLine($"[network] portal http://127.0.0.1:{httpPort}/api/appv1, connectivity http://127.0.0.1:{httpPort}/, mDNS 127.0.0.1:{mdnsPort}");
+                Console.WriteLine($"[network] portal http://127.0.0.1:{httpPort}/api/appv1, connectivity http://127.0.0.1:{httpPort}/, remote access http://127.0.0.1:{httpPort}/RemoteAccess3XPN, hotspot device 127.0.0.1:{httpPort}, mDNS 127.0.0.1:{mdnsPort}");
                 Thread.Sleep(Timeout.Infinite);
             }
         }

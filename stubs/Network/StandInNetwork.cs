@@ -1,7 +1,10 @@
 // Stand-in for what the app reaches over the network, bound to 127.0.0.1 only and answering
 // from a JSON data file: the storage portal's API (getVPN, checkInstaller, registerStorage),
-// the connectivity-check address (any other path answers 200), and the WelriVia devices,
-// which answer DNS-SD PTR queries for _welrivia._tcp.local. with PTR, SRV, TXT and A records.
+// the remote-access page of a storage by its VPN id, the configuration page of the device at
+// the hotspot address, the connectivity-check address (any other path answers 200), and the
+// WelriVia devices, which answer DNS-SD PTR queries for _welrivia._tcp.local. with PTR, SRV, TXT
+// and A records and serve their own page at their IP on port 80 where the machine lets them bind
+// it (a device with "webServer": false serves none).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,6 +14,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
 namespace StandIn
@@ -19,17 +23,26 @@ namespace StandIn
     {
         const string Service = "_welrivia._tcp.local.";
         readonly JsonObject _data;
-        readonly HttpListener _http = new HttpListener();
+        readonly List<HttpListener> _http = new List<HttpListener>();
         readonly UdpClient _mdns;
 
         public StandInNetwork(string dataPath, int httpPort, int mdnsPort)
         {
             _data = JsonNode.Parse(File.ReadAllText(dataPath)).AsObject();
-            _http.Prefixes.Add($"http://127.0.0.1:{httpPort}/");
-            _http.Start();
+            Listen($"http://127.0.0.1:{httpPort}/", null);
+            foreach (var device in Items("devices").Where(d => (bool?)d["webServer"] != false))
+            {
+                try
+                {
+                    Listen($"http://{(string)device["ip"]}:80/", device);
+                }
+                catch (HttpListenerException exception)
+                {
+                    Console.WriteLine($"[network] {(string)device["name"]} serves no page: {exception.Message}");
+                }
+            }
             _mdns = new UdpClient(new IPEndPoint(IPAddress.Loopback, mdnsPort));
             MdnsPort = ((IPEndPoint)_mdns.Client.LocalEndPoint).Port;
-            _ = ServeHttp();
             _ = ServeMdns();
         }
 
@@ -37,32 +50,67 @@ namespace StandIn
 
         public void Dispose()
         {
-            _http.Close();
+            _http.ForEach(listener => listener.Close());
             _mdns.Dispose();
         }
 
-        async Task ServeHttp()
+        /// <summary>
+        /// Serves the portal and the pages at the address, or, for a device, the device's page.
+        /// </summary>
+        void Listen(string prefix, JsonNode device)
         {
-            while (_http.IsListening)
+            var listener = new HttpListener();
+            listener.Prefixes.Add(prefix);
+            listener.Start();
+            _http.Add(listener);
+            _ = ServeHttp(listener, device);
+        }
+
+        async Task ServeHttp(HttpListener listener, JsonNode device)
+        {
+            while (listener.IsListening)
             {
                 HttpListenerContext context;
                 try
                 {
-                    context = await _http.GetContextAsync();
+                    context = await listener.GetContextAsync();
                 }
-                catch (Exception) when (!_http.IsListening)
+                catch (Exception) when (!listener.IsListening)
                 {
                     return;
                 }
-                var answer = context.Request.Url.AbsolutePath.TrimEnd('/') == "/api/appv1"
-                    ? Portal(context.Request.QueryString)
-                    : new JsonObject { ["online"] = true };
-                var body = Encoding.UTF8.GetBytes(answer.ToJsonString());
-                context.Response.ContentType = "application/json";
+                var (status, contentType, answer) = Answer(context.Request, device);
+                var body = Encoding.UTF8.GetBytes(answer);
+                context.Response.StatusCode = status;
+                context.Response.ContentType = contentType;
                 context.Response.OutputStream.Write(body);
                 context.Response.Close();
             }
         }
+
+        (int Status, string ContentType, string Body) Answer(HttpListenerRequest request, JsonNode device)
+        {
+            var path = request.Url.AbsolutePath;
+            var user = request.QueryString["u"];
+            if (device != null)
+                return Page((string)device["name"], $"Device {(string)device["serial"]}, logged in as {user}.");
+            if (path.TrimEnd('/') == "/api/appv1")
+                return (200, "application/json", Portal(request.QueryString).ToJsonString());
+            var remoteAccess = Regex.Match(path, "^/RemoteAccess3XPN/([^/]+)/shared/logincheck\\.php$");
+            if (remoteAccess.Success)
+            {
+                var storage = Items("storages").FirstOrDefault(s => (string)s["Vpn"] == remoteAccess.Groups[1].Value);
+                return storage == null
+                    ? (404, "text/html", "<html><body><h1>Not found</h1><p>No storage under this VPN.</p></body></html>")
+                    : Page((string)storage["PlantName"], $"Remote access to {(string)storage["Name"]}, logged in as {user}.");
+            }
+            if (path == "/shared/logincheck.php")
+                return Page("WelriVia configuration", $"Device at the hotspot, logged in as {user}.");
+            return (200, "application/json", new JsonObject { ["online"] = true }.ToJsonString());
+        }
+
+        static (int, string, string) Page(string heading, string text) =>
+            (200, "text/html", $"<html><head><title>{heading}</title></head><body><h1>{heading}</h1><p>{text}</p></body></html>");
 
         JsonObject Portal(System.Collections.Specialized.NameValueCollection query)
         {

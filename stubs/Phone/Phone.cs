@@ -1,15 +1,18 @@
 // The stand-in phone: launches the Android head's MainActivity as the Android host would, runs
 // its main thread, shows the top popup or page of the Application that the activity loaded as
-// text with a number on each control, and takes the commands a user would give.
+// text with a number on each control, and takes the commands a user would give. Standing in for
+// Android's WebView, it loads a shown web page's address and reports how the load ended.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -24,6 +27,9 @@ namespace StandIn
         static readonly BlockingCollection<(Action Action, bool IsWork)> _queue = new BlockingCollection<(Action, bool)>();
         readonly Thread _mainThread = Thread.CurrentThread;
         readonly List<(Element Element, int Row)> _controls = new List<(Element, int)>();
+        static readonly HttpClient _web = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
+        // The text of each web view's page once loaded; null while it loads.
+        readonly Dictionary<WebView, string> _pages = new Dictionary<WebView, string>();
         internal static int RunningHandlers;
         readonly Android.App.Instrumentation _system = new Android.App.Instrumentation();
         readonly Android.App.Activity _activity;
@@ -53,7 +59,8 @@ namespace StandIn
         internal static void Post(Action action, bool isWork) => _queue.Add((action, isWork));
 
         /// <summary>
-        /// Runs the main thread until no handler is running and no work has come for a moment.
+        /// Runs the main thread until no handler is running, no work has come for a moment and
+        /// no page that is shown still has to load.
         /// </summary>
         public void Settle(int timeoutMilliseconds = 30000)
         {
@@ -67,7 +74,11 @@ namespace StandIn
                         lastWork = Environment.TickCount64;
                 }
                 else if (Volatile.Read(ref RunningHandlers) == 0 && Environment.TickCount64 - lastWork > 100)
-                    return;
+                {
+                    Screen();
+                    if (Volatile.Read(ref RunningHandlers) == 0)
+                        return;
+                }
             }
         }
 
@@ -181,13 +192,15 @@ namespace StandIn
                 case ActivityIndicator indicator when indicator.IsRunning:
                     screen.AppendLine("(loading...)");
                     break;
+                case WebView webView when webView.Source is UrlWebViewSource url:
+                    screen.AppendLine($"web page: {url.Url}");
+                    if (!_pages.TryGetValue(webView, out var page))
+                        Load(webView, url.Url);
+                    else if (page != null)
+                        screen.AppendLine(page);
+                    break;
                 case WebView webView:
-                    screen.AppendLine(webView.Source switch
-                    {
-                        UrlWebViewSource url => $"web page: {url.Url}",
-                        HtmlWebViewSource html => "web page: " + Regex.Replace(Regex.Replace(html.Html, "<head>.*</head>|<[^>]+>", " ", RegexOptions.Singleline), @"\s+", " ").Trim(),
-                        _ => "web page: (none)",
-                    });
+                    screen.AppendLine("web page: " + (webView.Source is HtmlWebViewSource html ? PageText(html.Html) : "(none)"));
                     break;
                 case ListView list:
                     var row = 0;
@@ -208,6 +221,48 @@ namespace StandIn
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
                 Show(child, screen);
+        }
+
+        static string PageText(string html) =>
+            Regex.Replace(Regex.Replace(html, "<head>.*</head>|<[^>]+>", " ", RegexOptions.Singleline), @"\s+", " ").Trim();
+
+        /// <summary>
+        /// As Android's WebView: Navigating first (a handler may cancel), then the page is fetched
+        /// and Navigated tells how it went: any HTTP answer is Success, no connection Failure, and
+        /// no answer in time Timeout.
+        /// </summary>
+        void Load(WebView webView, string url)
+        {
+            _pages[webView] = null;
+            var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, webView.Source, url);
+            webView.SendNavigating(navigating);
+            if (navigating.Cancel)
+                return;
+            Interlocked.Increment(ref RunningHandlers);
+            Task.Run(async () =>
+            {
+                string text = null;
+                var result = WebNavigationResult.Success;
+                try
+                {
+                    using var response = await _web.GetAsync(url);
+                    text = PageText(await response.Content.ReadAsStringAsync());
+                }
+                catch (HttpRequestException)
+                {
+                    result = WebNavigationResult.Failure;
+                }
+                catch (TaskCanceledException)
+                {
+                    result = WebNavigationResult.Timeout;
+                }
+                Post(() =>
+                {
+                    _pages[webView] = text;
+                    webView.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, webView.Source, url, result));
+                }, true);
+                Interlocked.Decrement(ref RunningHandlers);
+            });
         }
 
         int Number(Element element)

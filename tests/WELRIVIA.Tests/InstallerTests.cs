@@ -87,7 +87,7 @@ namespace WELRIVIA.Tests
 
             Tap("<Configure WiFi via hotspot>");
             Assert.IsType<WebsiteWrapper>(App.GlobalNavigation.NavigationStack[^1]);
-            Assert.Contains("web page: http://192.168.2.234/shared/logincheck.php?r=true&u=installer", Screen);
+            Assert.Contains($"web page: http://127.0.0.1:{HttpPort}/shared/logincheck.php?r=true&u=installer&p=DEVICE_PASSWORD\nWelriVia configuration", Screen);
 
             Phone.Run("back");
             Phone.Run("sleep");

@@ -18,12 +18,13 @@ namespace WELRIVIA.Tests
             Assert.Contains("WelriVia Cellar / 127.0.0.3", Screen);
 
             Tap("<Scan available devices>");
-            Tap("WelriVia Cellar");
-            Assert.Contains("127.0.0.3", Screen);
+            Tap("WelriVia Shed");
+            Assert.Contains("127.0.0.1", Screen);
             Tap("<Open>");
 
-            Assert.IsType<WebsiteWrapper>(App.GlobalNavigation.NavigationStack.Last());
-            Assert.Contains("web page: http://127.0.0.3/shared/logincheck.php?r=true&u=user", Screen);
+            // The device's page at http://127.0.0.1/shared/logincheck.php is served by nothing.
+            Assert.Contains("Device not reachable.", Screen);
+            Assert.Single(App.GlobalNavigation.NavigationStack);
         }
 
         [Fact]

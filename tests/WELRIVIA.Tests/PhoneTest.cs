@@ -38,6 +38,8 @@ namespace WELRIVIA.Tests
             Environment.SetEnvironmentVariable("WELRIVIA_PORTAL_URL", $"http://127.0.0.1:{HttpPort}/api/appv1");
             Environment.SetEnvironmentVariable("WELRIVIA_CONNECTIVITY_URL", $"http://127.0.0.1:{HttpPort}/");
             Environment.SetEnvironmentVariable("WELRIVIA_MDNS_ADDRESS", $"127.0.0.1:{Network.MdnsPort}");
+            Environment.SetEnvironmentVariable("WELRIVIA_REMOTE_ACCESS_URL", $"http://127.0.0.1:{HttpPort}/RemoteAccess3XPN");
+            Environment.SetEnvironmentVariable("WELRIVIA_HOTSPOT_ADDRESS", $"127.0.0.1:{HttpPort}");
             Environment.SetEnvironmentVariable("WELRIVIA_NETWORK_ACCESS", null);
             Environment.SetEnvironmentVariable("WELRIVIA_WIFI_SSID", null);
             Console.SetOut(_output);

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using Xunit;
 
 namespace WELRIVIA.Tests
@@ -73,9 +75,30 @@ namespace WELRIVIA.Tests
             Tap("<Open>");
 
             Assert.IsType<WebsiteWrapper>(App.GlobalNavigation.NavigationStack.Last());
-            Assert.Contains("web page: https://portal.remote-access.example/RemoteAccess3XPN/vpn1001/shared/logincheck.php?r=true&u=service&p=pw", Screen);
+            Assert.Contains($"web page: http://127.0.0.1:{HttpPort}/RemoteAccess3XPN/vpn1001/shared/logincheck.php?r=true&u=service&p=pw\nZeltweg Remote access to WRV-1001, logged in as service.", Screen);
+            Assert.DoesNotContain("(loading...)", Screen);
             Assert.Contains("[android] all cookies removed", Output);
             Assert.Equal("owner", Files.LoadData()[0].UserName);
+        }
+
+        [Theory]
+        [InlineData(false, "Device not reachable.")]
+        [InlineData(true, "Timeout reached.")]
+        public void AStoragePageThatDoesNotLoadIsClosedWithItsError(bool acceptsWithoutAnswer, string error)
+        {
+            using var server = new TcpListener(IPAddress.Loopback, acceptsWithoutAnswer ? 0 : FreePort());
+            if (acceptsWithoutAnswer)
+                server.Start();
+            Environment.SetEnvironmentVariable("WELRIVIA_REMOTE_ACCESS_URL", $"http://127.0.0.1:{((IPEndPoint)server.LocalEndpoint).Port}/RemoteAccess3XPN");
+            Installer("valid@installer.test");
+            SavedStorage("Zeltweg");
+            Start();
+            Pick("Select storage", 0);
+            Tap("<edit_yellow>");
+            Tap("<Open>");
+
+            Assert.Contains(error, Screen);
+            Assert.Single(App.GlobalNavigation.NavigationStack);
         }
 
         [Fact]
