@@ -1,4 +1,4 @@
-// Stand-in for what the app reaches over the network, bound to 127.0.0.1 only and answering
+// Stand-in for what the app reaches over the network, bound to loopback addresses only and answering
 // from a JSON data file: the storage portal's API (getVPN, checkInstaller, registerStorage),
 // the remote-access page of a storage by its VPN id, the configuration page of the device at
 // the hotspot address, the connectivity-check address (any other path answers 200), and the
