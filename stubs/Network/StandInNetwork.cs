@@ -4,7 +4,7 @@
 // the hotspot address, the connectivity-check address (any other path answers 200), and the
 // WelriVia devices, which answer DNS-SD PTR queries for _welrivia._tcp.local. with PTR, SRV, TXT
 // and A records and serve their own page at their IP on port 80 where the machine lets them bind
-// it (a device with "webServer": false serves none).
+// it (a device with "webServer": false serves none). Each page ends with a support link.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -110,7 +110,8 @@ namespace StandIn
         }
 
         static (int, string, string) Page(string heading, string text) =>
-            (200, "text/html", $"<html><head><title>{heading}</title></head><body><h1>{heading}</h1><p>{text}</p></body></html>");
+            (200, "text/html", $"<html><head><title>{heading}</title></head><body><h1>{heading}</h1><p>{text}</p>" +
+                "<p><a href=\"mailto:support@storage-portal.example\">Support</a></p></body></html>");
 
         JsonObject Portal(System.Collections.Specialized.NameValueCollection query)
         {

@@ -1,7 +1,8 @@
 // The stand-in phone: launches the Android head's MainActivity as the Android host would, runs
 // its main thread, shows the top popup or page of the Application that the activity loaded as
 // text with a number on each control, and takes the commands a user would give. Standing in for
-// Android's WebView, it loads a shown web page's address and reports how the load ended.
+// Android's WebView, it loads a shown web page's address, reports how the load ended and lets
+// the user tap the page's links.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -28,8 +29,8 @@ namespace StandIn
         readonly Thread _mainThread = Thread.CurrentThread;
         readonly List<(Element Element, int Row)> _controls = new List<(Element, int)>();
         static readonly HttpClient _web = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
-        // The text of each web view's page once loaded; null while it loads.
-        readonly Dictionary<WebView, string> _pages = new Dictionary<WebView, string>();
+        // The page each web view shows: its address, and its text and links once loaded (null while it loads).
+        readonly Dictionary<WebView, WebPage> _pages = new Dictionary<WebView, WebPage>();
         internal static int RunningHandlers;
         readonly Android.App.Instrumentation _system = new Android.App.Instrumentation();
         readonly Android.App.Activity _activity;
@@ -143,6 +144,9 @@ namespace StandIn
                 case ImageButton imageButton:
                     ((IButtonController)imageButton).SendClicked();
                     break;
+                case WebView webView:
+                    Load(webView, _pages[webView].Links[row].Url);
+                    break;
                 case View view:
                     foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
                         tap.SendTapped(view);
@@ -193,11 +197,19 @@ namespace StandIn
                     screen.AppendLine("(loading...)");
                     break;
                 case WebView webView when webView.Source is UrlWebViewSource url:
-                    screen.AppendLine($"web page: {url.Url}");
                     if (!_pages.TryGetValue(webView, out var page))
+                    {
+                        _pages[webView] = page = new WebPage(url.Url, null, null);
                         Load(webView, url.Url);
-                    else if (page != null)
-                        screen.AppendLine(page);
+                    }
+                    screen.AppendLine($"web page: {page.Url}");
+                    if (page.Text != null)
+                        screen.AppendLine(page.Text);
+                    for (var link = 0; link < (page.Links?.Count ?? 0); link++)
+                    {
+                        _controls.Add((webView, link));
+                        screen.AppendLine($"[{_controls.Count}] <{page.Links[link].Text}>");
+                    }
                     break;
                 case WebView webView:
                     screen.AppendLine("web page: " + (webView.Source is HtmlWebViewSource html ? PageText(html.Html) : "(none)"));
@@ -227,26 +239,35 @@ namespace StandIn
             Regex.Replace(Regex.Replace(html, "<head>.*</head>|<[^>]+>", " ", RegexOptions.Singleline), @"\s+", " ").Trim();
 
         /// <summary>
-        /// As Android's WebView: Navigating first (a handler may cancel), then the page is fetched
-        /// and Navigated tells how it went: any HTTP answer is Success, no connection Failure, and
-        /// no answer in time Timeout.
+        /// A page's links: each address, made absolute against the page's, with its text.
+        /// </summary>
+        static List<(string Url, string Text)> Links(string url, string html) =>
+            Regex.Matches(html, @"<a\s[^>]*href=""([^""]*)""[^>]*>(.*?)</a>", RegexOptions.Singleline)
+                .Select(link => (new Uri(new Uri(url), link.Groups[1].Value).ToString(), PageText(link.Groups[2].Value))).ToList();
+
+        /// <summary>
+        /// As Android's WebView: Navigating first (a handler may cancel, and the page stays as it
+        /// was), then the page is fetched and Navigated tells how it went: any HTTP answer is
+        /// Success, no connection Failure, and no answer in time Timeout.
         /// </summary>
         void Load(WebView webView, string url)
         {
-            _pages[webView] = null;
-            var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, webView.Source, url);
+            var source = new UrlWebViewSource { Url = url };
+            var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, source, url);
             webView.SendNavigating(navigating);
             if (navigating.Cancel)
                 return;
+            _pages[webView] = new WebPage(url, null, null);
             Interlocked.Increment(ref RunningHandlers);
             Task.Run(async () =>
             {
-                string text = null;
+                var page = new WebPage(url, null, null);
                 var result = WebNavigationResult.Success;
                 try
                 {
                     using var response = await _web.GetAsync(url);
-                    text = PageText(await response.Content.ReadAsStringAsync());
+                    var html = await response.Content.ReadAsStringAsync();
+                    page = new WebPage(url, PageText(html), Links(url, html));
                 }
                 catch (HttpRequestException)
                 {
@@ -258,12 +279,14 @@ namespace StandIn
                 }
                 Post(() =>
                 {
-                    _pages[webView] = text;
-                    webView.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, webView.Source, url, result));
+                    _pages[webView] = page;
+                    webView.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, url, result));
                 }, true);
                 Interlocked.Decrement(ref RunningHandlers);
             });
         }
+
+        record WebPage(string Url, string Text, List<(string Url, string Text)> Links);
 
         int Number(Element element)
         {

@@ -81,6 +81,23 @@ namespace WELRIVIA.Tests
             Assert.Equal("owner", Files.LoadData()[0].UserName);
         }
 
+        [Fact]
+        public void TappingAStoragePagesMailLinkOpensItInTheMailApp()
+        {
+            Installer("valid@installer.test");
+            SavedStorage("Zeltweg");
+            Start();
+            Pick("Select storage", 0);
+            Tap("<edit_yellow>");
+            Tap("<Open>");
+            Tap("<Support>");
+
+            Assert.Contains("[launcher] open mailto:support@storage-portal.example", Output);
+            Assert.IsType<WebsiteWrapper>(App.GlobalNavigation.NavigationStack.Last());
+            Assert.Contains("Zeltweg Remote access to WRV-1001", Screen);
+            Assert.Matches(@"\[\d+\] <Support>", Screen);
+        }
+
         [Theory]
         [InlineData(false, "Device not reachable.")]
         [InlineData(true, "Timeout reached.")]
