@@ -66,11 +66,7 @@ namespace WELRIVIA.Tests
         [Fact]
         public void OpensTheStoragesWebPageWithTheEnteredLogin()
         {
-            Installer("valid@installer.test");
-            SavedStorage("Zeltweg");
-            Start();
-            Pick("Select storage", 0);
-            Tap("<edit_yellow>");
+            EditZeltwegInInstallerMode();
             Type("User:", "service");
             Tap("<Open>");
 
@@ -84,11 +80,7 @@ namespace WELRIVIA.Tests
         [Fact]
         public void TappingAStoragePagesMailLinkOpensItInTheMailApp()
         {
-            Installer("valid@installer.test");
-            SavedStorage("Zeltweg");
-            Start();
-            Pick("Select storage", 0);
-            Tap("<edit_yellow>");
+            EditZeltwegInInstallerMode();
             Tap("<Open>");
             Tap("<Support>");
 
@@ -107,11 +99,7 @@ namespace WELRIVIA.Tests
             if (acceptsWithoutAnswer)
                 server.Start();
             Environment.SetEnvironmentVariable("WELRIVIA_REMOTE_ACCESS_URL", $"http://127.0.0.1:{((IPEndPoint)server.LocalEndpoint).Port}/RemoteAccess3XPN");
-            Installer("valid@installer.test");
-            SavedStorage("Zeltweg");
-            Start();
-            Pick("Select storage", 0);
-            Tap("<edit_yellow>");
+            EditZeltwegInInstallerMode();
             Tap("<Open>");
 
             Assert.Contains(error, Screen);
@@ -121,12 +109,8 @@ namespace WELRIVIA.Tests
         [Fact]
         public void OpenWithoutNetworkShowsNetworkNotAvailable()
         {
-            Installer("valid@installer.test");
-            SavedStorage("Zeltweg");
             Environment.SetEnvironmentVariable("WELRIVIA_NETWORK_ACCESS", "None");
-            Start();
-            Pick("Select storage", 0);
-            Tap("<edit_yellow>");
+            EditZeltwegInInstallerMode();
             Tap("<Open>");
 
             Assert.Contains("Network not available.", Screen);
@@ -136,11 +120,7 @@ namespace WELRIVIA.Tests
         [Fact]
         public void SaveAndOpenStayDisabledWhileAFieldIsBlank()
         {
-            Installer("valid@installer.test");
-            SavedStorage("Zeltweg");
-            Start();
-            Pick("Select storage", 0);
-            Tap("<edit_yellow>");
+            EditZeltwegInInstallerMode();
 
             foreach (var field in new[] { "Name:", "User:", "Password:" })
             {
@@ -163,6 +143,18 @@ namespace WELRIVIA.Tests
             Files.DeleteStorage(storage);
             Assert.Empty(Files.LoadData());
             Assert.False(Files.ExistsOnFileSystem(storage));
+        }
+
+        /// <summary>
+        /// Opens the login popup of a saved storage, Zeltweg, with a valid installer logged in.
+        /// </summary>
+        void EditZeltwegInInstallerMode()
+        {
+            Installer("valid@installer.test");
+            SavedStorage("Zeltweg");
+            Start();
+            Pick("Select storage", 0);
+            Tap("<edit_yellow>");
         }
     }
 }
