@@ -45,6 +45,7 @@ namespace WELRIVIA
             if (type == LegalType.TermsOfUse)
             {
                 type = LegalType.PrivacyPolicy;
+                this.Title = Localization.PrivacyPolicy;
                 WebView.Source = new HtmlWebViewSource
                 {
                     Html = ReadLegalInformation(type)

@@ -22,10 +22,14 @@ namespace WELRIVIA
         {
             try
             {
-                // Throws NullReferenceException when no storage is selected, since SelectedItem is
-                // then null. SingleOrDefault throws if two entries share the name and yields null
-                // if none match.
-                var storageData = StorageData.SingleOrDefault(x => x.Name == (StoragePicker.SelectedItem as StorageData).Name);
+                // A storage must be selected first. It is looked up by Id, which no two entries
+                // share.
+                if (StoragePicker.SelectedItem == null)
+                {
+                    await PopupNavigation.Instance.PushAsync(new ErrorPopUp(Localization.Hint_SelectFirst));
+                    return;
+                }
+                var storageData = StorageData.SingleOrDefault(x => x.Id == (StoragePicker.SelectedItem as StorageData).Id);
                 if (Connectivity.NetworkAccess == NetworkAccess.Internet)
                 {
                     var devicePopUp = new DevicePopUp(storageData, InstallerModeActive);
@@ -37,6 +41,15 @@ namespace WELRIVIA
 
                         if (result != null)
                         {
+                            // A device's code holds its serial after the first '%'; a code without
+                            // one is not a device's.
+                            var codeParts = result.Text.Split('%');
+                            if (codeParts.Length < 2)
+                            {
+                                await PopupNavigation.Instance.PushAsync(new ErrorPopUp(Localization.Error_InvalidQRCode));
+                                return;
+                            }
+
                             // A separate check from the NetworkAccess test above, so a device
                             // scanned while the API is unreachable is queued instead of
                             // registered.
@@ -44,17 +57,14 @@ namespace WELRIVIA
 
                             if (!canConnect)
                             {
-                                // The scanned text must hold at least one '%'; the part after the
-                                // first one is the queued value. Text without '%' throws
-                                // IndexOutOfRangeException.
-                                fileHelper.AddDeviceToQueue(result.Text.Split('%')[1]);
+                                fileHelper.AddDeviceToQueue(codeParts[1]);
                                 await PopupNavigation.Instance.PushAsync(new InformationPopUp(Localization.Hint_DeviceQueued));
                             }
                             else
                             {
-                                // Registration sends the storage serial and installer data, not
-                                // the scanned text, so storageData must be non-null here.
-                                var deviceConfirmationData = await apiHelper.RegisterDevice(InstallerData, storageData.StorageSerial);
+                                // Registration sends the scanned device's serial with the installer
+                                // data, as the queue does.
+                                var deviceConfirmationData = await apiHelper.RegisterDevice(InstallerData, codeParts[1]);
                                 if (!deviceConfirmationData.Success)
                                 {
                                     var errorPopUp = new ErrorPopUp(Localization.Error_InvalidCredentials);
@@ -251,16 +261,17 @@ namespace WELRIVIA
             OnPropertyChanged("EasterEggActive");
             // Turns 20000 degrees over 10000 ms, about two turns per second.
             EasterEggSpinner.RelRotateTo(20000, 10000, Easing.CubicInOut);
-            // The callback starts after 2 s and repeats every 1 s. Each run sleeps 5 s and clears
-            // the flag, so runs overlap and the flag keeps being reset. The timer is not disposed
-            // here.
-            var timer = new System.Threading.Timer((e) => EasterEggTimer());
-            timer.Change(2000, 1000);
+            // The callback runs once, 2 s after the tap; it sleeps 5 s, clears the flag and
+            // disposes the timer.
+            System.Threading.Timer timer = null;
+            timer = new System.Threading.Timer((e) => EasterEggTimer());
+            timer.Change(2000, System.Threading.Timeout.Infinite);
             void EasterEggTimer()
             {
                 System.Threading.Thread.Sleep(5000);
                 EasterEggActive = false;
                 OnPropertyChanged("EasterEggActive");
+                timer.Dispose();
             }
         }
 

@@ -3,8 +3,9 @@
 // the remote-access page of a storage by its VPN id, the configuration page of the device at
 // the hotspot address, the connectivity-check address (any other path answers 200), and the
 // WelriVia devices, which answer DNS-SD PTR queries for _welrivia._tcp.local. with PTR, SRV, TXT
-// and A records and serve their own page at their IP on port 80 where the machine lets them bind
-// it (a device with "webServer": false serves none). Each page ends with a support link.
+// (the keys vpn, serial and artno that the device has) and A records and serve their own page at
+// their IP on port 80 where the machine lets them bind it (a device with "webServer": false serves
+// none). Each page ends with a support link.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -215,7 +216,7 @@ namespace StandIn
             var message = new List<byte> { 0, 0, 0x84, 0, 0, 0, 0, 1, 0, 0, 0, 3 };
             Record(message, Service, 12, Name(instance));
             Record(message, instance, 33, new byte[] { 0, 0, 0, 0, 0, 80 }.Concat(Name(host)).ToArray());
-            Record(message, instance, 16, new[] { "vpn", "serial", "artno" }
+            Record(message, instance, 16, new[] { "vpn", "serial", "artno" }.Where(key => device[key] != null)
                 .SelectMany(key => Text($"{key}={(string)device[key]}")).ToArray());
             Record(message, host, 1, IPAddress.Parse((string)device["ip"]).GetAddressBytes());
             return message.ToArray();

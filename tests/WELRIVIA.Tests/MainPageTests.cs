@@ -43,6 +43,13 @@ namespace WELRIVIA.Tests
                 Phone.Settle(200);
             Assert.DoesNotContain("EasterEgg", Screen);
             Assert.DoesNotContain("Leeeet the sun shine", Screen);
+
+            // A second tap shows the sun as long again, not cut short by the first tap's timer.
+            Tap("<MITAVIA_Logo>");
+            clock.Restart();
+            while (clock.ElapsedMilliseconds < 1500)
+                Phone.Settle(100);
+            Assert.Contains("EasterEgg", Screen);
         }
     }
 }

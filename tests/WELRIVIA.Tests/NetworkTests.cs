@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using WELRIVIA.Helper;
@@ -27,15 +28,35 @@ namespace WELRIVIA.Tests
             Assert.Single(App.GlobalNavigation.NavigationStack);
         }
 
-        [Fact]
-        public void SaysSoWhenNoDeviceAnswers()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void SaysSoWhenNoDeviceAnswersOrTheScanFails(bool scanFails)
         {
-            Environment.SetEnvironmentVariable("WELRIVIA_MDNS_ADDRESS", $"127.0.0.1:{FreePort()}");
+            // Nothing answers at a free port, and a query to port 0 can't be sent.
+            Environment.SetEnvironmentVariable("WELRIVIA_MDNS_ADDRESS", $"127.0.0.1:{(scanFails ? 0 : FreePort())}");
             Start();
             OpenMenu();
             Tap("<network_yellow>");
 
             Assert.Contains("No WelriVia device found.", Screen);
+            Assert.Contains("<Scan available devices>", Screen);
+            Assert.DoesNotContain("(disabled)", Screen);
+        }
+
+        [Fact]
+        public void ListsADeviceThatLacksATxtKey()
+        {
+            var data = Path.Combine(Home, "data.json");
+            File.WriteAllText(data, File.ReadAllText(DataFile).Replace(", \"artno\": \"WRV-20\"", ""));
+            Network.Dispose();
+            Network = new StandIn.StandInNetwork(data, HttpPort, 0);
+            Environment.SetEnvironmentVariable("WELRIVIA_MDNS_ADDRESS", $"127.0.0.1:{Network.MdnsPort}");
+            Start();
+            OpenMenu();
+            Tap("<network_yellow>");
+
+            Assert.Contains("WelriVia Cellar / 127.0.0.3", Screen);
         }
 
         static T Call<T>(Func<Task<T>> call) => Task.Run(call).Result;

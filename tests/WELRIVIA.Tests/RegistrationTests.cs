@@ -17,7 +17,7 @@ namespace WELRIVIA.Tests
         }
 
         [Fact]
-        public void RegistersTheStoragesDeviceThenKnowsItIsRegistered()
+        public void RegistersEachScannedDeviceThenKnowsItIsRegistered()
         {
             OpenLogin("valid@installer.test");
             Scan("<Scan QR code>", "WRV%SN1001");
@@ -27,6 +27,39 @@ namespace WELRIVIA.Tests
             Assert.Contains("Name: [Zeltweg]", Screen);
             Scan("<Scan QR code>", "WRV%SN1001");
             Assert.Contains("Device already registered.", Screen);
+            Tap("<OK>");
+
+            Scan("<Scan QR code>", "WRV%SN1003");
+            Assert.Contains("Device registered successfully.", Screen);
+            Assert.Contains("[portal] registered SN1003 for valid@installer.test", Output);
+        }
+
+        [Fact]
+        public void LoginAsksForASelectionThenOpensTheSelectedStorageEvenBesideOneOfTheSameName()
+        {
+            SavedStorage("Zeltweg");
+            var second = SavedStorage("Zeltweg Nord");
+            second.Name = "WRV-Zeltweg";
+            Files.SaveStorage(second);
+            Start();
+            Tap("<Login>");
+            Assert.Contains("Select a storage first.", Screen);
+            Tap("<OK>");
+
+            Pick("Select storage", 1);
+            Tap("<Login>");
+            Assert.Contains("Name: [Zeltweg Nord]", Screen);
+        }
+
+        [Fact]
+        public void ACodeWithoutASerialIsRefusedAndNotQueued()
+        {
+            OpenLogin("valid@installer.test");
+            Network.Dispose();
+            Scan("<Scan QR code>", "SN1003");
+
+            Assert.Contains("Invalid QR code. Scan again.", Screen);
+            Assert.Empty(Files.GetQueuedDevicesForRegistration());
         }
 
         [Fact]
@@ -80,6 +113,22 @@ namespace WELRIVIA.Tests
             Files.AddDeviceToQueue("SN1003");
 
             Assert.Equal(new[] { "SN1001", "SN1003" }, Files.GetQueuedDevicesForRegistration().OrderBy(serial => serial));
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void AQueuedDeviceStaysQueuedWhenThePortalGivesNoAnswer(bool portalAnswersEmpty)
+        {
+            using var portal = new ScriptedServer(200, "");
+            Environment.SetEnvironmentVariable("WELRIVIA_PORTAL_URL", portalAnswersEmpty ? portal.Url : $"http://127.0.0.1:{FreePort()}/");
+            Installer("valid@installer.test");
+            Files.AddDeviceToQueue("SN1003");
+            Start();
+            Tap("<Yes>");
+
+            Assert.Contains("Invalid credentials.", Screen);
+            Assert.Equal(new[] { "SN1003" }, Files.GetQueuedDevicesForRegistration());
         }
 
         [Fact]

@@ -25,10 +25,9 @@ namespace WELRIVIA.Helper
         /// </summary>
         public async Task<StorageData> GetVPN(string QRCodeResult)
         {
-            // Only '%' is escaped, so a code containing '%' reaches the server literally; other
-            // characters pass through unchanged.
-            var response = await client.GetAsync($"{apiBaseUrl}?{"getVPN"}={QRCodeResult.Replace("%", "%25")}");
-            if (!response.IsSuccessStatusCode)
+            // The code is escaped, so it reaches the server as scanned, '%' included.
+            var response = await GetAsync($"{apiBaseUrl}?{"getVPN"}={Uri.EscapeDataString(QRCodeResult)}");
+            if (response?.IsSuccessStatusCode != true)
             {
                 await PopupNavigation.Instance.PushAsync(new ErrorPopUp(Localization.Error_ServerNotAvailable), true);
                 return null;
@@ -56,8 +55,8 @@ namespace WELRIVIA.Helper
         public async Task<InstallerData> CheckInstaller(InstallerData installerData)
         {
             // Null email or password are sent as empty values rather than failing.
-            var response = await client.GetAsync($"{apiBaseUrl}?{"checkInstaller"}=true&e={Uri.EscapeDataString(installerData.Email ?? string.Empty)}&p={Uri.EscapeDataString(installerData.PortalPassword ?? string.Empty)}");
-            if (!response.IsSuccessStatusCode)
+            var response = await GetAsync($"{apiBaseUrl}?{"checkInstaller"}=true&e={Uri.EscapeDataString(installerData.Email ?? string.Empty)}&p={Uri.EscapeDataString(installerData.PortalPassword ?? string.Empty)}");
+            if (response?.IsSuccessStatusCode != true)
             {
                 await PopupNavigation.Instance.PushAsync(new ErrorPopUp(Localization.Error_ServerNotAvailable), true);
                 return null;
@@ -93,15 +92,15 @@ namespace WELRIVIA.Helper
         }
 
         /// <summary>
-        /// Never returns null on HTTP failure: callers get an empty result object, which they must
-        /// treat as not registered.
+        /// Never returns null: on HTTP failure or an unreadable answer callers get an empty result
+        /// object, which they must treat as not registered.
         /// </summary>
         public async Task<RegisterDeviceData> RegisterDevice(InstallerData installerData, string deviceSerialNumber)
         {
-            var response = await client.GetAsync($"{apiBaseUrl}?{"registerStorage"}={deviceSerialNumber}&e={Uri.EscapeDataString(installerData.Email ?? string.Empty)}&p={Uri.EscapeDataString(installerData.PortalPassword ?? string.Empty)}");
+            var response = await GetAsync($"{apiBaseUrl}?{"registerStorage"}={Uri.EscapeDataString(deviceSerialNumber)}&e={Uri.EscapeDataString(installerData.Email ?? string.Empty)}&p={Uri.EscapeDataString(installerData.PortalPassword ?? string.Empty)}");
             RegisterDeviceData _data = new RegisterDeviceData();
 
-            if (!response.IsSuccessStatusCode)
+            if (response?.IsSuccessStatusCode != true)
             {
                 await PopupNavigation.Instance.PushAsync(new ErrorPopUp(Localization.Error_ServerNotAvailable), true);
                 return _data;
@@ -109,15 +108,32 @@ namespace WELRIVIA.Helper
 
             try
             {
-                // A parse failure is swallowed silently, leaving the empty object; unparseable
-                // JSON may also yield null here.
-                _data = JsonConvert.DeserializeObject<RegisterDeviceData>(await response.Content.ReadAsStringAsync());
+                // A parse failure shows an error and an empty or null body gives no object, both
+                // leaving the empty one.
+                _data = JsonConvert.DeserializeObject<RegisterDeviceData>(await response.Content.ReadAsStringAsync()) ?? _data;
             }
             catch
             {
+                await PopupNavigation.Instance.PushAsync(new ErrorPopUp(Localization.Error_Unknown), true);
             }
 
             return _data;
+        }
+
+        /// <summary>
+        /// Null when the request can't be made, such as with the portal unreachable, so callers
+        /// report it as a failed request.
+        /// </summary>
+        private async Task<HttpResponseMessage> GetAsync(string url)
+        {
+            try
+            {
+                return await client.GetAsync(url);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -170,7 +171,7 @@ namespace WELRIVIA.Helper
                 if (_file.Equals("LegalInformation"))
                 {
                     var _lastTimeAccepted = System.IO.File.ReadAllText(file);
-                    if (DateTime.TryParse(_lastTimeAccepted, out DateTime _lastInformationDate))
+                    if (DateTime.TryParse(_lastTimeAccepted, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime _lastInformationDate))
                     {
                         return DateOfLastLegalInformation < _lastInformationDate;
                     };
@@ -185,9 +186,9 @@ namespace WELRIVIA.Helper
             try
             {
                 string path = $"{adminFolder}/LegalInformation";
-                // Only the date is kept, in the current culture's format, and parsed back with
-                // that culture.
-                System.IO.File.WriteAllText(path, DateTime.Now.Date.ToString());
+                // Only the date is kept, in the invariant culture's format, so it reads back the
+                // same whatever the phone's language or region.
+                System.IO.File.WriteAllText(path, DateTime.Now.Date.ToString(CultureInfo.InvariantCulture));
             }
             catch
             {

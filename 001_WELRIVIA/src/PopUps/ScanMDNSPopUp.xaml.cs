@@ -74,32 +74,39 @@ namespace WELRIVIA.PopUps
             OnPropertyChanged(nameof(AvailableStorages));
             OnPropertyChanged(nameof(DataIsAvailable));
             OnPropertyChanged(nameof(DataIsNotAvailable));
-            IReadOnlyList<IZeroconfHost> results;
+            IReadOnlyList<IZeroconfHost> results = new List<IZeroconfHost>();
             
-            // on Android use different mDNS service
-            if (Device.RuntimePlatform == Device.Android)
+            try
             {
-                results = await DependencyService.Get<IGetMDNS>().GetAvailableLocalControllers();
-            }
-            else
-            {
-                // for ios use the Info.plist services
-                IReadOnlyList<string> serviceNames;
-
-                if (ZeroconfResolver.IsiOSWorkaroundEnabled)
+                // on Android use different mDNS service
+                if (Device.RuntimePlatform == Device.Android)
                 {
-                    var domains = await ZeroconfResolver.GetiOSDomains();
-                    // Passes the first reported domain, or null when none is found.
-                    serviceNames = ZeroconfResolver.GetiOSInfoPlistServices(domains.Count > 0 ? domains[0] : null);
+                    results = await DependencyService.Get<IGetMDNS>().GetAvailableLocalControllers();
                 }
                 else
                 {
-                    // This service name must match the key used below to read the TXT properties,
-                    // or VPN, Serial and ArtNo come back empty.
-                    serviceNames = new[] { "_welrivia._tcp.local." };
-                }
+                    // for ios use the Info.plist services
+                    IReadOnlyList<string> serviceNames;
 
-                results = await ZeroconfResolver.ResolveAsync(serviceNames);
+                    if (ZeroconfResolver.IsiOSWorkaroundEnabled)
+                    {
+                        var domains = await ZeroconfResolver.GetiOSDomains();
+                        // Passes the first reported domain, or null when none is found.
+                        serviceNames = ZeroconfResolver.GetiOSInfoPlistServices(domains.Count > 0 ? domains[0] : null);
+                    }
+                    else
+                    {
+                        // This service name must match the key used below to read the TXT properties,
+                        // or VPN, Serial and ArtNo come back empty.
+                        serviceNames = new[] { "_welrivia._tcp.local." };
+                    }
+
+                    results = await ZeroconfResolver.ResolveAsync(serviceNames);
+                }
+            }
+            catch (System.Exception)
+            {
+                // A scan that fails finds nothing, so the hint shows and Scan can try again.
             }
 
             
@@ -110,9 +117,9 @@ namespace WELRIVIA.PopUps
                 {
                     Name = result.DisplayName,
                     IP = result.IPAddress,
-                    VPN = result.Services.FirstOrDefault(x => x.Key.Equals("_welrivia._tcp.local.")).Value.Properties.FirstOrDefault()?["vpn"],
-                    Serial = result.Services.FirstOrDefault(x => x.Key.Equals("_welrivia._tcp.local.")).Value.Properties.FirstOrDefault()?["serial"],
-                    ArtNo = result.Services.FirstOrDefault(x => x.Key.Equals("_welrivia._tcp.local.")).Value.Properties.FirstOrDefault()?["artno"]
+                    VPN = result.Services.FirstOrDefault(x => x.Key.Equals("_welrivia._tcp.local.")).Value?.Properties.FirstOrDefault()?.FirstOrDefault(p => p.Key == "vpn").Value,
+                    Serial = result.Services.FirstOrDefault(x => x.Key.Equals("_welrivia._tcp.local.")).Value?.Properties.FirstOrDefault()?.FirstOrDefault(p => p.Key == "serial").Value,
+                    ArtNo = result.Services.FirstOrDefault(x => x.Key.Equals("_welrivia._tcp.local.")).Value?.Properties.FirstOrDefault()?.FirstOrDefault(p => p.Key == "artno").Value
                 });
             }
             
