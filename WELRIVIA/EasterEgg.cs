@@ -3,7 +3,7 @@ using Xamarin.Forms;
 namespace WELRIVIA
 {
     /// <summary>
-    /// An image that keeps turning while IsRunning is true, one turn every RotationLenght ms.
+    /// An image that keeps turning while IsRunning is true, one turn every RotationLength ms.
     /// </summary>
     public class EasterEgg : Image
     {
@@ -11,8 +11,8 @@ namespace WELRIVIA
             BindableProperty.Create(nameof(IsRunning), typeof(bool), typeof(EasterEgg), false,
                 propertyChanged: (bindable, oldValue, newValue) => ((EasterEgg)bindable).Turn());
 
-        public static readonly BindableProperty RotationLenghtProperty =
-            BindableProperty.Create(nameof(RotationLenght), typeof(int), typeof(EasterEgg), 1000);
+        public static readonly BindableProperty RotationLengthProperty =
+            BindableProperty.Create(nameof(RotationLength), typeof(int), typeof(EasterEgg), 1000);
 
         public bool IsRunning
         {
@@ -20,16 +20,16 @@ namespace WELRIVIA
             set => SetValue(IsRunningProperty, value);
         }
 
-        public int RotationLenght
+        public int RotationLength
         {
-            get => (int)GetValue(RotationLenghtProperty);
-            set => SetValue(RotationLenghtProperty, value);
+            get => (int)GetValue(RotationLengthProperty);
+            set => SetValue(RotationLengthProperty, value);
         }
 
         void Turn()
         {
             if (IsRunning)
-                new Animation(v => Rotation = v, 0, 360).Commit(this, nameof(Turn), 16, (uint)RotationLenght, Easing.Linear, repeat: () => IsRunning);
+                new Animation(v => Rotation = v, 0, 360).Commit(this, nameof(Turn), 16, (uint)RotationLength, Easing.Linear, repeat: () => IsRunning);
         }
     }
 }

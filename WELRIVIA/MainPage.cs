@@ -16,7 +16,7 @@ namespace WELRIVIA
 {
     public partial class MainPage : ContentPage
     {
-        Grid AbsoluteLayout;
+        Grid RootGrid;
         Image TopImage;
         Picker StoragePicker;
         ImageButton EditStorageButton;
@@ -64,7 +64,7 @@ namespace WELRIVIA
                 (string)((Xamarin.Forms.Xaml.IMarkupExtension)new TranslateExtension { Text = text }).ProvideValue(null);
 
             this.SetValue(NavigationPage.HasNavigationBarProperty, false);
-            AbsoluteLayout = new Grid
+            RootGrid = new Grid
             {
                 Background = new LinearGradientBrush
                 {
@@ -224,7 +224,7 @@ namespace WELRIVIA
             storageData.Children.Add(configViaHotspotButton);
             #endregion
             mainStackLayout.Children.Add(storageData);
-            AbsoluteLayout.Children.Add(mainStackLayout);
+            RootGrid.Children.Add(mainStackLayout);
             //Version
             var versionLabel = new Label
             {
@@ -233,7 +233,7 @@ namespace WELRIVIA
                 TextColor = (Color)Application.Current.Resources["GrayDark"],
             };
             versionLabel.SetBinding(Label.TextProperty, "AppVersion");
-            AbsoluteLayout.Children.Add(versionLabel);
+            RootGrid.Children.Add(versionLabel);
             #region Storage Configurator
             ExpanderImage = new Image
             {
@@ -306,7 +306,7 @@ namespace WELRIVIA
                 },
                 Content = Expander
             };
-            AbsoluteLayout.Children.Add(storageConfigurator);
+            RootGrid.Children.Add(storageConfigurator);
             #endregion
             var loadingIndicator = new ActivityIndicator
             {
@@ -322,14 +322,14 @@ namespace WELRIVIA
             Xamarin.Forms.AbsoluteLayout.SetLayoutBounds(LoadingSpinner, new Rectangle(0, 0, 1, 1));
             Xamarin.Forms.AbsoluteLayout.SetLayoutFlags(LoadingSpinner, AbsoluteLayoutFlags.All);
             LoadingSpinner.SetBinding(VisualElement.IsVisibleProperty, "LoadingSpinnerActive");
-            AbsoluteLayout.Children.Add(LoadingSpinner);
+            RootGrid.Children.Add(LoadingSpinner);
             var easterEgg = new EasterEgg
             {
                 Source = ImageResource("WELRIVIA.Assets.sun.png"),
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.Center,
             };
-            easterEgg.SetValue(EasterEgg.RotationLenghtProperty, 2500);
+            easterEgg.SetValue(EasterEgg.RotationLengthProperty, 2500);
             easterEgg.SetBinding(VisualElement.IsVisibleProperty, "EasterEggActive");
             easterEgg.SetBinding(EasterEgg.IsRunningProperty, "EasterEggActive");
             EasterEggSpinner = new Frame
@@ -357,8 +357,8 @@ namespace WELRIVIA
             Xamarin.Forms.AbsoluteLayout.SetLayoutBounds(EasterEggSpinner, new Rectangle(0, 0, 1, 1));
             Xamarin.Forms.AbsoluteLayout.SetLayoutFlags(EasterEggSpinner, AbsoluteLayoutFlags.All);
             EasterEggSpinner.SetBinding(VisualElement.IsVisibleProperty, "EasterEggActive");
-            AbsoluteLayout.Children.Add(EasterEggSpinner);
-            this.Content = AbsoluteLayout;
+            RootGrid.Children.Add(EasterEggSpinner);
+            this.Content = RootGrid;
         }
 
         private async void Expander_Clicked(object sender, EventArgs e)

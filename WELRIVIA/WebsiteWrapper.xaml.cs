@@ -22,9 +22,8 @@ namespace WELRIVIA {
 
             Title = data?.PlantName ?? "MAX.STORAGE";
 
-            ((NavigationPage)Application.Current.MainPage).BarBackgroundColor = Color.FromHex("#FDE900");
-            Color atrColor = (Color)Application.Current.Resources["BackButtonColor"];
-            NavigationPage.SetIconColor(this, atrColor);
+            ((NavigationPage)Application.Current.MainPage).BarBackgroundColor = (Color)Application.Current.Resources["YellowLight"];
+            NavigationPage.SetIconColor(this, (Color)Application.Current.Resources["BackButtonColor"]);
 
 
             string url = "";

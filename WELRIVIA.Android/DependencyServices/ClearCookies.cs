@@ -12,8 +12,7 @@ namespace WELRIVIA.DependencyServices
         /// </summary>
         public void ClearAllCookies()
         {
-            var cookieManeger = CookieManager.Instance;
-            cookieManeger.RemoveAllCookie();
+            CookieManager.Instance.RemoveAllCookie();
         }
     }
 }

@@ -27,8 +27,7 @@ namespace WELRIVIA.Extensions
 
             // A missing key yields null from GetString, so the bound text shows empty rather than
             // throwing.
-            var translation = new ResourceManager(ResourceId, typeof(TranslateExtension).GetTypeInfo().Assembly).GetString(Text, CultureInfo.CurrentCulture);
-            return translation;
+            return new ResourceManager(ResourceId, typeof(TranslateExtension).GetTypeInfo().Assembly).GetString(Text, CultureInfo.CurrentCulture);
         }
     }
 }

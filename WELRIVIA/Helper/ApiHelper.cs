@@ -23,20 +23,20 @@ namespace WELRIVIA.Helper
         /// Returns null on HTTP failure, unreadable JSON or Success false; only the first two show
         /// a popup.
         /// </summary>
-        public async Task<StorageData> GetVPN(string QRCodeResult)
+        public async Task<StorageData> GetVPN(string qrCodeResult)
         {
             // The code is escaped, so it reaches the server as scanned, '%' included.
-            var response = await GetAsync($"{apiBaseUrl}?{"getVPN"}={Uri.EscapeDataString(QRCodeResult)}");
+            var response = await GetAsync($"{apiBaseUrl}?getVPN={Uri.EscapeDataString(qrCodeResult)}");
             if (response?.IsSuccessStatusCode != true)
             {
                 await PopupNavigation.Instance.PushAsync(new ErrorPopUp(Localization.Error_ServerNotAvailable), true);
                 return null;
             }
 
-            StorageData _data = null;
+            StorageData data = null;
             try
             {
-                _data = JsonConvert.DeserializeObject<StorageData>(await response.Content.ReadAsStringAsync());
+                data = JsonConvert.DeserializeObject<StorageData>(await response.Content.ReadAsStringAsync());
             }
             catch
             {
@@ -44,8 +44,8 @@ namespace WELRIVIA.Helper
                 return null;
             }
 
-            if (_data == null || !_data.Success) return null;
-            return _data;
+            if (data == null || !data.Success) return null;
+            return data;
         }
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace WELRIVIA.Helper
         public async Task<InstallerData> CheckInstaller(InstallerData installerData)
         {
             // Null email or password are sent as empty values rather than failing.
-            var response = await GetAsync($"{apiBaseUrl}?{"checkInstaller"}=true&e={Uri.EscapeDataString(installerData.Email ?? string.Empty)}&p={Uri.EscapeDataString(installerData.PortalPassword ?? string.Empty)}");
+            var response = await GetAsync($"{apiBaseUrl}?checkInstaller=true&e={Uri.EscapeDataString(installerData.Email ?? string.Empty)}&p={Uri.EscapeDataString(installerData.PortalPassword ?? string.Empty)}");
             if (response?.IsSuccessStatusCode != true)
             {
                 await PopupNavigation.Instance.PushAsync(new ErrorPopUp(Localization.Error_ServerNotAvailable), true);
@@ -64,9 +64,9 @@ namespace WELRIVIA.Helper
 
             try
             {
-                var NewData = JsonConvert.DeserializeObject<InstallerData>(await response.Content.ReadAsStringAsync());
+                var newData = JsonConvert.DeserializeObject<InstallerData>(await response.Content.ReadAsStringAsync());
 
-                if (NewData == null || !NewData.Success)
+                if (newData == null || !newData.Success)
                 {
                     await PopupNavigation.Instance.PushAsync(new ErrorPopUp(Localization.Error_Unknown), true);
                     return null;
@@ -75,12 +75,12 @@ namespace WELRIVIA.Helper
                 {
                     // Credentials are not copied from the response, so the stored login survives
                     // the check.
-                    installerData.Partner = NewData.Partner;
-                    installerData.CertValid = NewData.CertValid;
-                    installerData.CertValidUntil = NewData.CertValidUntil;
-                    installerData.FirstName = NewData.FirstName;
-                    installerData.LastName = NewData.LastName;
-                    installerData.Success = NewData.Success;
+                    installerData.Partner = newData.Partner;
+                    installerData.CertValid = newData.CertValid;
+                    installerData.CertValidUntil = newData.CertValidUntil;
+                    installerData.FirstName = newData.FirstName;
+                    installerData.LastName = newData.LastName;
+                    installerData.Success = newData.Success;
                     return installerData;
                 }
             }
@@ -97,27 +97,27 @@ namespace WELRIVIA.Helper
         /// </summary>
         public async Task<RegisterDeviceData> RegisterDevice(InstallerData installerData, string deviceSerialNumber)
         {
-            var response = await GetAsync($"{apiBaseUrl}?{"registerStorage"}={Uri.EscapeDataString(deviceSerialNumber)}&e={Uri.EscapeDataString(installerData.Email ?? string.Empty)}&p={Uri.EscapeDataString(installerData.PortalPassword ?? string.Empty)}");
-            RegisterDeviceData _data = new RegisterDeviceData();
+            var response = await GetAsync($"{apiBaseUrl}?registerStorage={Uri.EscapeDataString(deviceSerialNumber)}&e={Uri.EscapeDataString(installerData.Email ?? string.Empty)}&p={Uri.EscapeDataString(installerData.PortalPassword ?? string.Empty)}");
+            RegisterDeviceData data = new RegisterDeviceData();
 
             if (response?.IsSuccessStatusCode != true)
             {
                 await PopupNavigation.Instance.PushAsync(new ErrorPopUp(Localization.Error_ServerNotAvailable), true);
-                return _data;
+                return data;
             }
 
             try
             {
                 // A parse failure shows an error and an empty or null body gives no object, both
                 // leaving the empty one.
-                _data = JsonConvert.DeserializeObject<RegisterDeviceData>(await response.Content.ReadAsStringAsync()) ?? _data;
+                data = JsonConvert.DeserializeObject<RegisterDeviceData>(await response.Content.ReadAsStringAsync()) ?? data;
             }
             catch
             {
                 await PopupNavigation.Instance.PushAsync(new ErrorPopUp(Localization.Error_Unknown), true);
             }
 
-            return _data;
+            return data;
         }
 
         /// <summary>

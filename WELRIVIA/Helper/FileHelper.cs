@@ -74,7 +74,7 @@ namespace WELRIVIA.Helper
             {
                 var json = System.IO.File.ReadAllText(file);
                 // A file whose JSON is null adds a null entry, which the sort then meets.
-                data.Add((JsonConvert.DeserializeObject<StorageData>(json)));
+                data.Add(JsonConvert.DeserializeObject<StorageData>(json));
             }
             return new ObservableCollection<StorageData>(data.OrderBy(x => x.PlantName));
         }
@@ -94,11 +94,11 @@ namespace WELRIVIA.Helper
             {
                 // File names are taken after the last '/', which assumes '/' as the path
                 // separator.
-                var _file = file.Split('/').Last();
-                if (_file.Equals("InstallerData"))
+                var fileName = file.Split('/').Last();
+                if (fileName.Equals("InstallerData"))
                 {
-                    var _json = System.IO.File.ReadAllText(file);
-                    return JsonConvert.DeserializeObject<InstallerData>(_json) != null;
+                    var json = System.IO.File.ReadAllText(file);
+                    return JsonConvert.DeserializeObject<InstallerData>(json) != null;
                 }
             }
 
@@ -157,7 +157,7 @@ namespace WELRIVIA.Helper
         /// Accepted only if the stored date is strictly later than the given date; equal dates
         /// count as not accepted, as does an unparseable file.
         /// </summary>
-        public bool LegalInformationAccepted(DateTime DateOfLastLegalInformation)
+        public bool LegalInformationAccepted(DateTime dateOfLastLegalInformation)
         {
             if (!Directory.Exists(adminFolder))
             {
@@ -167,14 +167,14 @@ namespace WELRIVIA.Helper
 
             foreach (var file in Directory.GetFiles(adminFolder))
             {
-                var _file = file.Split('/').Last();
-                if (_file.Equals("LegalInformation"))
+                var fileName = file.Split('/').Last();
+                if (fileName.Equals("LegalInformation"))
                 {
-                    var _lastTimeAccepted = System.IO.File.ReadAllText(file);
-                    if (DateTime.TryParse(_lastTimeAccepted, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime _lastInformationDate))
+                    var lastTimeAccepted = System.IO.File.ReadAllText(file);
+                    if (DateTime.TryParse(lastTimeAccepted, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime lastInformationDate))
                     {
-                        return DateOfLastLegalInformation < _lastInformationDate;
-                    };
+                        return dateOfLastLegalInformation < lastInformationDate;
+                    }
                 }
             }
 
@@ -241,8 +241,7 @@ namespace WELRIVIA.Helper
 
             return Directory.GetFiles(queuedDevicesForRegistrationFolder).Select((file) =>
             {
-                var _serialNumber = System.IO.File.ReadAllText(file);
-                return _serialNumber;
+                return System.IO.File.ReadAllText(file);
             }).ToList();
         }
     }
