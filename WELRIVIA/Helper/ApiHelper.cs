@@ -121,7 +121,7 @@ namespace WELRIVIA.Helper
         }
 
         /// <summary>
-        /// Null when the request can't be made, such as with the portal unreachable, so callers
+        /// Null when the request can't be made, such as with no network or the address unreachable, so callers
         /// report it as a failed request.
         /// </summary>
         private async Task<HttpResponseMessage> GetAsync(string url)
@@ -142,15 +142,8 @@ namespace WELRIVIA.Helper
         /// </summary>
         public async Task<bool> CheckConnectivity()
         {
-            try
-            {
-                var response = await client.GetAsync(connectivityCheckUrl);
-                return response.IsSuccessStatusCode;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
+            var response = await GetAsync(connectivityCheckUrl);
+            return response?.IsSuccessStatusCode == true;
         }
     }
 }
