@@ -80,6 +80,8 @@ namespace StandIn
                 {
                     return;
                 }
+                // A server on a network answers after a round trip, never before the request is sent.
+                await Task.Delay(50);
                 var (status, contentType, answer) = Answer(context.Request, device);
                 var body = Encoding.UTF8.GetBytes(answer);
                 context.Response.StatusCode = status;

@@ -77,7 +77,8 @@ namespace StandIn
                 else if (Volatile.Read(ref RunningHandlers) == 0 && Environment.TickCount64 - lastWork > 100)
                 {
                     Screen();
-                    if (Volatile.Read(ref RunningHandlers) == 0)
+                    // A handler posts its result before it stops counting as running.
+                    if (Volatile.Read(ref RunningHandlers) == 0 && _queue.Count == 0)
                         return;
                 }
             }
